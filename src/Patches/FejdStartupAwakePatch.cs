@@ -1,0 +1,88 @@
+using System;
+using System.Linq;
+using HarmonyLib;
+using MinimalUI.Extensions;
+using UnityEngine;
+
+namespace MinimalUI.Patches;
+
+[HarmonyPatch(typeof(FejdStartup), nameof(FejdStartup.Awake))]
+public static class FejdStartupAwakePatch
+{
+    /// <summary>
+    /// Holds the "litpanel" material and its shader as found. transparentShader is only read here,
+    /// so it must be assigned before FejdStartup.Awake runs.
+    /// </summary>
+    public static Shader originalShader;
+    public static Material originalMaterial;
+    public static Shader transparentShader;
+    
+    /// <summary>
+    /// Clearing Lit Panel from main menu
+    /// </summary>
+    private static void Postfix(FejdStartup __instance)
+    {
+        foreach (AssetBundle assetBundle in Resources.FindObjectsOfTypeAll<AssetBundle>())
+        {
+            System.Collections.Generic.IEnumerable<Shader> enumerable;
+            System.Collections.Generic.IEnumerable<Material> enumerable2;
+            try
+            {
+                // Streamed-scene bundles are read asset by asset by path, with nulls dropped.
+                // Other bundles use a single LoadAllAssets call. Any exception here skips the
+                // whole bundle.
+                if (assetBundle.isStreamedSceneAssetBundle && assetBundle)
+                {
+                    enumerable = from path in assetBundle.GetAllAssetNames()
+                        select assetBundle.LoadAsset<Shader>(path)
+                        into shader
+                        where shader != null
+                        select shader;
+                }
+                else
+                {
+                    enumerable = assetBundle.LoadAllAssets<Shader>();
+                }
+            }
+            catch (Exception)
+            {
+                continue;
+            }
+
+            try
+            {
+                if (assetBundle.isStreamedSceneAssetBundle && assetBundle)
+                {
+                    // This query is lazy, so its LoadAsset calls run only when the loop below
+                    // enumerates it, outside this try.
+                    enumerable2 = from path in assetBundle.GetAllAssetNames()
+                        select assetBundle.LoadAsset<Material>(path)
+                        into shader
+                        where shader != null
+                        select shader;
+                }
+                else
+                {
+                    enumerable2 = assetBundle.LoadAllAssets<Material>();
+                }
+            }
+            catch (Exception)
+            {
+                continue;
+            }
+
+            if (enumerable == null) continue;
+            
+            foreach (Material mat in enumerable2)
+            {
+                // Only an exact "litpanel" name matches, and destroyed materials are skipped. If
+                // several bundles hold one, the last match is what originalMaterial keeps.
+                if (!mat || mat.name != "litpanel") continue;
+                originalMaterial = mat;
+                originalShader = mat.shader;
+                if (MinimalUIPlugin.ClearLitPanelMaterial.Value.IsOn())
+                    mat.shader = transparentShader;
+            }
+        }
+    }
+}

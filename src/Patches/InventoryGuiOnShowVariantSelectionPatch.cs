@@ -1,0 +1,30 @@
+using HarmonyLib;
+using MinimalUI.Extensions;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace MinimalUI.Patches;
+
+[HarmonyPatch(typeof(InventoryGui), nameof(InventoryGui.OnShowVariantSelection))]
+internal static class InventoryGuiOnShowVariantSelectionPatch
+{
+    private static void Postfix(InventoryGui __instance)
+    {
+        Transform MainTransform = __instance.m_variantDialog.gameObject.transform;
+        var comp = MainTransform.Find("blur");
+        comp.gameObject.SetActive(true);
+
+        Image VariantFrameImage = MainTransform.Find("VariantFrame").Find("border (1)").gameObject.GetComponent<Image>();
+        VariantFrameImage.color = MinimalUIPlugin.AlphaElement.Value;
+        
+        // Unlike the other panels, this frame gets SpriteVariantDialog whenever the JC branch is
+        // skipped, even with CustomUI off.
+        if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled && MinimalUIPlugin.CustomUI.Value.IsOff())
+        {
+            VariantFrameImage.sprite = MinimalUIPlugin.JCspriteVariantDialog;
+            return;
+        }
+        VariantFrameImage.sprite = MinimalUIPlugin.SpriteVariantDialog;
+
+    }
+}

@@ -1,0 +1,27 @@
+using HarmonyLib;
+using MinimalUI.Extensions;
+using UnityEngine;
+using UnityEngine.UI;
+using static MinimalUI.MinimalUIPlugin;
+
+namespace MinimalUI.Patches;
+
+[HarmonyPatch(typeof(InventoryGui), nameof(InventoryGui.Update))]
+internal static class InventoryGui_Update_Patch
+{
+    private static void Postfix(InventoryGui __instance)
+    {
+        // This runs every frame until found. Once EaqBkg is set the method returns here, so the
+        // hotbar lookup only gets the frames up to the one that finds EaqBkg.
+        if (EaqBkg != null) return;
+        
+        if (__instance.m_player.Find("EquipmentBkg")) EaqBkg = __instance.m_player.Find("EquipmentBkg").gameObject.GetComponent<Image>();
+            
+        // When both exist, the EAQS grid background replaces EquipmentBkg.
+        if (__instance.m_player.Find("EAQS/EquipmentSlotGrid/EquipmentSlotGridBkg")) EaqBkg = __instance.m_player.Find("EAQS/EquipmentSlotGrid/EquipmentSlotGridBkg").gameObject.GetComponent<Image>();
+
+        if (BraroraEaqHotbarBkg != null) return;
+        
+        if (__instance.m_player.Find("EAQS/QuickSlotGrid/QuickSlotGridBkg")) BraroraEaqHotbarBkg = __instance.m_player.Find("EAQS/QuickSlotGrid/QuickSlotGridBkg").gameObject.GetComponent<Image>();
+    }
+}

@@ -1,0 +1,181 @@
+using System.Collections.Generic;
+using BepInEx.Bootstrap;
+using HarmonyLib;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace MinimalUI.Patches;
+
+[HarmonyPatch(typeof(Hud), nameof(Hud.Awake))]
+static class HudAwakePatch2
+{
+	public static GameObject WeightSEGO = null!;
+	public static string localizedWeightText = "";
+	
+	private static void Postfix(Hud __instance)
+	{
+		// Cached once, so the weight label does not call Localize every frame.
+		localizedWeightText = Localization.instance.Localize("$item_weight");
+		if (MinimalUIPlugin.WeightDisplay.Value == MinimalUIPlugin.Toggle.Off)
+		{
+			HudUpdateStatusEffectsPatch.CreateWeightSe(MinimalUIPlugin.WeightDisplay.Value == MinimalUIPlugin.Toggle.On);
+		}
+
+		RectTransform SELRectTransform = Hud.instance.m_statusEffectListRoot.GetComponent<RectTransform>();
+		// Moves the status effect list left and up and scales it to 75%, to leave room for the
+		// weight entry.
+		SELRectTransform.localPosition += new Vector3(-60f, 10f);
+		Hud.instance.m_statusEffectListRoot.GetComponent<RectTransform>().localScale = new Vector3(0.75f, 0.75f);
+	}
+}
+
+[HarmonyPatch(typeof(Hud), nameof(Hud.UpdateStatusEffects))]
+static class HudUpdateStatusEffectsPatch
+{
+	public static bool shouldMinimize = false;
+	private static float entrySpacingEffects;
+	static void Postfix(Hud __instance, List<StatusEffect> statusEffects)
+	{
+		// The weight entry is updated only while WeightDisplay is Off.
+		if (MinimalUIPlugin.WeightDisplay.Value != MinimalUIPlugin.Toggle.Off) return;
+		CreateWeightSe(MinimalUIPlugin.WeightDisplay.Value == MinimalUIPlugin.Toggle.On);
+		
+		Player player = Player.m_localPlayer;
+		if (HudAwakePatch2.WeightSEGO == null || !player) return;
+		
+		// The weight entry sits one slot past the game's current status effects.
+		int num = Hud.instance.m_statusEffects.Count;
+		
+		TMP_Text tmptxt = HudAwakePatch2.WeightSEGO.transform.Find("TimeText").GetComponent<TMP_Text>();
+		float cweight = player.GetInventory().GetTotalWeight();
+		float mweight = Player.m_localPlayer.GetMaxCarryWeight();
+		// Example: 150 out of 300 gives 50%, and the colour lies halfway from green to red. Lerp
+		// clamps its factor, so anything over the limit stays fully red.
+		float percentageWeight = cweight / mweight * 100;
+		Color lerpedColor = Color.Lerp(new Color32(0,255,0,255),new Color32(255, 85, 85, 255), percentageWeight/100);
+		if (shouldMinimize)
+		{
+			// In the minimized layout the entries are stacked vertically, using the spacing read
+			// from the other plugin's config.
+			HudAwakePatch2.WeightSEGO.GetComponent<RectTransform>().localPosition = new Vector3(0f, -num * (entrySpacingEffects - 1f), 0f);
+			TMP_Text Name = HudAwakePatch2.WeightSEGO.transform.Find("Name").GetComponent<TMP_Text>();
+			string hexColor = Mathf.RoundToInt(lerpedColor.r * 255).ToString("X2")
+			                  + Mathf.RoundToInt(lerpedColor.g * 255).ToString("X2")
+			                  + Mathf.RoundToInt(lerpedColor.b * 255).ToString("X2");
+			
+			
+			Name.text = MinimalUIPlugin.ShowDirectWeight.Value == MinimalUIPlugin.Toggle.Off ? $"{HudAwakePatch2.localizedWeightText} <color=#{hexColor}>{cweight:0.#} / {mweight:0.#}</color>" : $"{HudAwakePatch2.localizedWeightText} <color=#{hexColor}>{percentageWeight:0.#} %</color>";
+		}
+		else
+		{
+			HudAwakePatch2.WeightSEGO.GetComponent<RectTransform>().anchoredPosition = new Vector3(-4f - num * Hud.instance.m_statusEffectSpacing, 0f);
+			
+			tmptxt.text = MinimalUIPlugin.ShowDirectWeight.Value == MinimalUIPlugin.Toggle.Off ? $"{cweight:0.#} / {mweight:0.#}" : $"{percentageWeight:0.#} %";
+			tmptxt.color = lerpedColor;
+		}
+
+		if (Utils.GetMainCamera() == null)
+		{
+			return;
+		}
+
+		if (!Chainloader.PluginInfos.ContainsKey("examplemaker.mods.minimalstatuseffects"))
+		{
+			// Clears the timer text of each game status effect, unless that other plugin is
+			// loaded.
+			for (int i = 0; i < statusEffects.Count; i++)
+			{
+				Hud.instance.m_statusEffects[i].GetComponentInChildren<TMP_Text>().text = "";
+			}
+		}
+	}
+
+	/// <summary>
+	/// Clones the game's status effect template once; later calls only show or hide the clone.
+	/// </summary>
+	public static void CreateWeightSe(bool toggleVisuals)
+	{
+		if (HudAwakePatch2.WeightSEGO == null)
+		{
+			HudAwakePatch2.WeightSEGO = Object.Instantiate(Hud.instance.m_statusEffectTemplate.gameObject, Hud.instance.m_statusEffectListRoot);
+			HudAwakePatch2.WeightSEGO.name = "WeightSE";
+			HudAwakePatch2.WeightSEGO.GetComponentInChildren<Image>().sprite = MinimalUIPlugin.InventorySprite;
+			HudAwakePatch2.WeightSEGO.transform.Find("Name").GetComponent<TMP_Text>().text = "";
+			HudAwakePatch2.WeightSEGO.transform.Find("TimeText").GetComponent<TMP_Text>().text = "0 %";
+			// The minimized layout is used only when the minimal status effects plugin is loaded
+			// and the visuals are toggled on.
+			if (!Chainloader.PluginInfos.ContainsKey("examplemaker.mods.minimalstatuseffects") || !toggleVisuals)
+			{
+				return;
+			}
+
+			shouldMinimize = true;
+			if (!Chainloader.PluginInfos.TryGetValue("examplemaker.mods.minimalstatuseffects", out BepInEx.PluginInfo pluginInfo))
+			{
+				return;
+			}
+
+			BepInEx.Configuration.ConfigFile config = pluginInfo.Instance.Config;
+			// Each setting it needs is read from that plugin's config; if one is missing, the
+			// steps after it are skipped.
+			if (!config.TryGetEntry(new("General", "ListSize"), out BepInEx.Configuration.ConfigEntry<Vector2> listSizeEntry))
+			{
+				return;
+			}
+			if (config.TryGetEntry(new("General", "EntrySpacing"), out BepInEx.Configuration.ConfigEntry<float> entrySpacingEntry))
+			{
+				entrySpacingEffects = entrySpacingEntry.Value;
+			}
+			if (!config.TryGetEntry(new("General", "IconSize"), out BepInEx.Configuration.ConfigEntry<float> iconSizeEntry))
+			{
+				return;
+			}
+			if (!config.TryGetEntry(new("General", "FontSize"), out BepInEx.Configuration.ConfigEntry<int> fontSizeEntry))
+			{
+				return;
+			}
+			
+			
+			RectTransform Name = HudAwakePatch2.WeightSEGO.transform.Find("Name") as RectTransform;
+			TMP_Text tmp = Name?.GetComponent<TMP_Text>();
+			HudAwakePatch2.WeightSEGO.transform.Find("TimeText").gameObject.SetActive(false);
+			
+			if(tmp != null)
+			{
+				tmp.alignment = TextAlignmentOptions.BottomLeft;
+				tmp.richText = true;
+				tmp.overflowMode = TextOverflowModes.Overflow;
+				tmp.enableWordWrapping = true;
+				tmp.enableAutoSizing = false;
+				tmp.fontSize = fontSizeEntry.Value;
+			}
+			
+			if (Name != null)
+			{
+				Name.anchorMin = new Vector2(0f, 0.5f);
+				Name.anchorMax = new Vector2(1f, 0.5f);
+				Name.anchoredPosition = new Vector2(120f + iconSizeEntry.Value, 2f);
+				Name.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, iconSizeEntry.Value + 20f);
+				Name.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, listSizeEntry.Value.x);
+			}
+			
+			RectTransform rectTransform2 = HudAwakePatch2.WeightSEGO.transform.Find("Icon") as RectTransform;
+			
+			if (rectTransform2 == null)
+			{
+				return;
+			}
+			
+			rectTransform2.anchorMin = new Vector2(0.5f, 0.5f);
+			rectTransform2.anchorMax = new Vector2(0.5f, 0.5f);
+			rectTransform2.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, iconSizeEntry.Value);
+			rectTransform2.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, iconSizeEntry.Value);
+			rectTransform2.anchoredPosition = new Vector2(iconSizeEntry.Value, 0f);
+		}
+		else
+		{
+			HudAwakePatch2.WeightSEGO.SetActive(toggleVisuals);
+		}
+	}
+}

@@ -1,0 +1,40 @@
+using System;
+using HarmonyLib;
+using MinimalUI.Extensions;
+using UnityEngine;
+using UnityEngine.UI;
+using static MinimalUI.MinimalUIPlugin;
+
+namespace MinimalUI.Patches;
+
+/// <summary>
+/// This hooks Setup, not Awake, so it runs on each Setup. Each call appends the matched Images to
+/// TransformBackgroundsCompendium again.
+/// </summary>
+[HarmonyPatch(typeof(TextsDialog), nameof(TextsDialog.Setup))]
+internal static class TextsDialogAwakePatch
+{
+    private static void Postfix(TextsDialog __instance)
+    {
+        Transform[] components = __instance.GetComponentsInChildren<Transform>();
+        foreach (var comp in  components)
+        {
+            if (comp.name.ToLower().Contains("Bkg".ToLower()) || comp.name.ToLower().Contains("border (1)"))
+            {
+                comp.gameObject.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
+                if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled) comp.gameObject.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.JCspriteCompendiumPanel;
+                if (MinimalUIPlugin.CustomUI.Value.IsOn())
+                    comp.gameObject.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.SpriteCompendiumPanel;
+
+                MinimalUIPlugin.TransformBackgroundsCompendium.Add(comp.gameObject.gameObject.GetComponent<Image>());
+            }
+
+            // Here blur is tinted with AlphaElement rather than activated. Every blur transform
+            // must carry an Image.
+            if (comp.name.ToLower().Contains("blur"))
+            {
+                comp.gameObject.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
+            }
+        }
+    }
+}
