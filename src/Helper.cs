@@ -33,6 +33,8 @@ namespace MinimalUI
         internal const string Skills = "Skills";
         internal const string Trophies = "Trophies";
         internal const string PVP = "PVP";
+        // Cell size in screen pixels of the edit mode grid and of DragNDrop's snapping.
+        internal const int GridCellSize = 20;
         internal static readonly Color defaultHBColor = new Color32(255, 85, 85, 255); // Red
         internal static readonly Color defaultHBColor2 = new Color32(255, 216, 0, 255); // Yellow
         internal static readonly Color defaultstaminaColor = new Color32(255, 243, 75, 255);
@@ -118,13 +120,13 @@ namespace MinimalUI
     {
         static void Postfix(Hud __instance, Player player)
         {
-            // The rest runs only while CustomHealthBar is Toggle.Off.
-            if (MinimalUIPlugin.CustomHealthBar.Value != MinimalUIPlugin.Toggle.Off)
+            // The rest runs only while CustomHealthBar is Toggle.On.
+            if (MinimalUIPlugin.CustomHealthBar.Value != MinimalUIPlugin.Toggle.On)
                 return;
             
             HealthBar.UpdateHealth(player.GetMaxHealth(), player.GetHealth());
 
-            if (MinimalUIPlugin.CustomHealthBarStretch.Value != MinimalUIPlugin.Toggle.Off)
+            if (MinimalUIPlugin.CustomHealthBarStretch.Value != MinimalUIPlugin.Toggle.On)
                 return;
             // Width scales with max health at 32 units per 25 points. For example, 100 max health
             // gives 128, and 110 gives 140.8, which SetHealthBarSize rounds up to 141.
@@ -148,7 +150,7 @@ namespace MinimalUI
     {
         static void Postfix(Hud __instance, Player player, float dt)
         {
-            if (MinimalUIPlugin.CustomStaminaBar.Value != MinimalUIPlugin.Toggle.Off)
+            if (MinimalUIPlugin.CustomStaminaBar.Value != MinimalUIPlugin.Toggle.On)
                 return;
 
             StaminaBar.UpdateStamina(player.GetMaxStamina(), player.GetStamina());
@@ -156,11 +158,11 @@ namespace MinimalUI
             // This is a conditional rather than an early return, so the hide check below runs
             // whatever the stretch setting is. It uses the same scale as health: 75 max stamina
             // gives 96 units, with no rounding.
-            if (MinimalUIPlugin.CustomStaminaBarStretch.Value == MinimalUIPlugin.Toggle.Off)
+            if (MinimalUIPlugin.CustomStaminaBarStretch.Value == MinimalUIPlugin.Toggle.On)
                 HudUpdateStaminaPatch.SetStaminaBarSize((float)(player.GetMaxStamina() / 25.0 * 32.0), __instance);
 
-            if (MinimalUIPlugin.CustomStaminaBarHide.Value != MinimalUIPlugin.Toggle.Off) return;
-            // Reached only when CustomStaminaBarHide is Off. The bar shows while the game's
+            if (MinimalUIPlugin.CustomStaminaBarHide.Value != MinimalUIPlugin.Toggle.On) return;
+            // Reached only when CustomStaminaBarHide is On. The bar shows while the game's
             // stamina hide timer is below 1.0 and hides once the timer reaches it.
             if(__instance.m_staminaHideTimer < 1.0f) CustomBars.StaminaBarRoot.gameObject.SetActive(true);
             else CustomBars.StaminaBarRoot.gameObject.SetActive(false);
@@ -180,17 +182,17 @@ namespace MinimalUI
     {
         static void Postfix(Hud __instance, Player player, float dt)
         {
-            if (MinimalUIPlugin.CustomEitrBar.Value != MinimalUIPlugin.Toggle.Off)
+            if (MinimalUIPlugin.CustomEitrBar.Value != MinimalUIPlugin.Toggle.On)
                 return;
             
             EitrBar.UpdateEitr(player.GetMaxEitr(), player.GetEitr());
             
             // Same 32-per-25 scale as health. As with stamina, the hide check below still runs
             // whichever way this goes.
-            if (MinimalUIPlugin.CustomEitrBarStretch.Value == MinimalUIPlugin.Toggle.Off)
+            if (MinimalUIPlugin.CustomEitrBarStretch.Value == MinimalUIPlugin.Toggle.On)
                 HudUpdateEitrPatch.SetEitrBarSize((float)(player.GetMaxEitr() / 25.0 * 32.0));
 
-            if (MinimalUIPlugin.CustomEitrBarHide.Value != MinimalUIPlugin.Toggle.Off) return;
+            if (MinimalUIPlugin.CustomEitrBarHide.Value != MinimalUIPlugin.Toggle.On) return;
             // The bar shows while the game's eitr hide timer is below 1.0 and hides once the timer
             // reaches it.
             if (__instance.m_eitrHideTimer < 1.0f) CustomBars.EitrBarRoot.gameObject.SetActive(true);
@@ -211,7 +213,7 @@ namespace MinimalUI
     {
         static void Postfix(Hud __instance, Player player)
         {
-            if (MinimalUIPlugin.CustomFoodBar.Value != MinimalUIPlugin.Toggle.Off)
+            if (MinimalUIPlugin.CustomFoodBar.Value != MinimalUIPlugin.Toggle.On)
                 return;
             
             FoodBar.UpdateFood(player);
@@ -225,7 +227,7 @@ namespace MinimalUI
 
         static void Postfix(Hud __instance, Player player)
         {
-            if (MinimalUIPlugin.CustomGpBar.Value != MinimalUIPlugin.Toggle.Off)
+            if (MinimalUIPlugin.CustomGpBar.Value != MinimalUIPlugin.Toggle.On)
                 return;
             
             GpBar.UpdateGuardianPower();
@@ -253,9 +255,9 @@ namespace MinimalUI
     {
         static void Postfix(Hud __instance)
         {
-            // Flashes only when both HealthBarFlash and CustomHealthBar are Toggle.Off.
-            if (MinimalUIPlugin.HealthBarFlash.Value != MinimalUIPlugin.Toggle.Off ||
-                MinimalUIPlugin.CustomHealthBar.Value != MinimalUIPlugin.Toggle.Off)
+            // Flashes only when both HealthBarFlash and CustomHealthBar are Toggle.On.
+            if (MinimalUIPlugin.HealthBarFlash.Value != MinimalUIPlugin.Toggle.On ||
+                MinimalUIPlugin.CustomHealthBar.Value != MinimalUIPlugin.Toggle.On)
                 return;
             
             // Both layers flash together so the fast and slow bars stay the same colour.
@@ -270,8 +272,8 @@ namespace MinimalUI
     {
         static void Postfix(Player __instance)
         {
-            if (MinimalUIPlugin.HealthBarFlash.Value != MinimalUIPlugin.Toggle.Off ||
-                MinimalUIPlugin.CustomHealthBar.Value != MinimalUIPlugin.Toggle.Off) 
+            if (MinimalUIPlugin.HealthBarFlash.Value != MinimalUIPlugin.Toggle.On ||
+                MinimalUIPlugin.CustomHealthBar.Value != MinimalUIPlugin.Toggle.On) 
                 return;
             // Only a hit that leaves health below 25 triggers the flash, with health read after
             // the game's OnDamaged has run.
@@ -294,8 +296,8 @@ namespace MinimalUI
         {
             // Same gate as the health flash, using the stamina settings; both layers flash
             // together.
-            if (MinimalUIPlugin.StaminaBarFlash.Value != MinimalUIPlugin.Toggle.Off ||
-                MinimalUIPlugin.CustomStaminaBar.Value != MinimalUIPlugin.Toggle.Off)
+            if (MinimalUIPlugin.StaminaBarFlash.Value != MinimalUIPlugin.Toggle.On ||
+                MinimalUIPlugin.CustomStaminaBar.Value != MinimalUIPlugin.Toggle.On)
                 return;
             CustomBars.StaminaFastColorFlash.Flash(MinimalUIPlugin.StaminaBarFlashColor.Value);
             CustomBars.StaminaSlowColorFlash.Flash(MinimalUIPlugin.StaminaBarFlashColor.Value);
@@ -308,8 +310,8 @@ namespace MinimalUI
     {
         static void Postfix(Hud __instance)
         {
-            if (MinimalUIPlugin.StaminaBarFlash.Value != MinimalUIPlugin.Toggle.Off ||
-                MinimalUIPlugin.CustomStaminaBar.Value != MinimalUIPlugin.Toggle.Off)
+            if (MinimalUIPlugin.StaminaBarFlash.Value != MinimalUIPlugin.Toggle.On ||
+                MinimalUIPlugin.CustomStaminaBar.Value != MinimalUIPlugin.Toggle.On)
                 return;
             CustomBars.StaminaFastColorFlash.Flash(MinimalUIPlugin.StaminaBarFlashColor.Value);
             CustomBars.StaminaSlowColorFlash.Flash(MinimalUIPlugin.StaminaBarFlashColor.Value);
@@ -326,8 +328,8 @@ namespace MinimalUI
         static void Postfix(Hud __instance)
         {
             // Same gate as the health flash, using the eitr settings; both layers flash together.
-            if (MinimalUIPlugin.EitrBarFlash.Value != MinimalUIPlugin.Toggle.Off ||
-                MinimalUIPlugin.CustomEitrBar.Value != MinimalUIPlugin.Toggle.Off)
+            if (MinimalUIPlugin.EitrBarFlash.Value != MinimalUIPlugin.Toggle.On ||
+                MinimalUIPlugin.CustomEitrBar.Value != MinimalUIPlugin.Toggle.On)
                 return;
             CustomBars.EitrFastColorFlash.Flash(MinimalUIPlugin.EitrBarFlashColor.Value);
             CustomBars.EitrSlowColorFlash.Flash(MinimalUIPlugin.EitrBarFlashColor.Value);
@@ -340,8 +342,8 @@ namespace MinimalUI
     {
         static void Postfix(Hud __instance)
         {
-            if (MinimalUIPlugin.EitrBarFlash.Value != MinimalUIPlugin.Toggle.Off ||
-                MinimalUIPlugin.CustomEitrBar.Value != MinimalUIPlugin.Toggle.Off)
+            if (MinimalUIPlugin.EitrBarFlash.Value != MinimalUIPlugin.Toggle.On ||
+                MinimalUIPlugin.CustomEitrBar.Value != MinimalUIPlugin.Toggle.On)
                 return;
             CustomBars.EitrFastColorFlash.Flash(MinimalUIPlugin.EitrBarFlashColor.Value);
             CustomBars.EitrSlowColorFlash.Flash(MinimalUIPlugin.EitrBarFlashColor.Value);

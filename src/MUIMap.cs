@@ -154,7 +154,7 @@ public class MUIMap : MonoBehaviour
             {
                 MUIMap.newMapObject = UnityEngine.Object.Instantiate<GameObject>(MUIMap.newMap, ((Component)targetMinimap).transform, false);
                 ((UnityEngine.Object)MUIMap.newMapObject).name = "MUIMap";
-                MinimalUI.UI.MonoScripts.DragWindowCntrl.ApplyDragWindowCntrl(MUIMap.newMapObject);
+                MinimalUI.MinimalUIPlugin.ApplyDragWindowCntrl(MUIMap.newMapObject);
                 ((Component)((Component)targetMinimap).transform.Find("small")).gameObject.SetActive(false);
                 targetMinimap.m_smallRoot = MUIMap.internalMapRoot;
                 // For any language other than English, the new label borrows the built-in label's
@@ -197,7 +197,7 @@ public class MUIMap : MonoBehaviour
 
     /// <summary>
     /// Must run before CreateMinimalMap swaps the fields. ResetAndDestroyMap restores exactly these
-    /// values, and it writes nulls back if this never ran.
+    /// values; MinimapStartPatch runs this when the game's minimap starts.
     /// </summary>
     public static void GetDefaultObjects(Minimap instance)
     {

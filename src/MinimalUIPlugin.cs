@@ -11,6 +11,7 @@ using BepInEx.Logging;
 using HarmonyLib;
 using JetBrains.Annotations;
 using MinimalUI.Patches;
+using MinimalUI.UI.MonoScripts;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
@@ -236,6 +237,7 @@ public class MinimalUIPlugin : BaseUnityPlugin
 
 
     internal static ConfigEntry<Toggle> Jcui = null!;
+    internal static ConfigEntry<Toggle> ChangeELBackground = null!;
 
     private class ConfigurationManagerAttributes
     {
@@ -322,6 +324,7 @@ public class MinimalUIPlugin : BaseUnityPlugin
         //Jewelcrafting stuff
 
         Jcui = Config.Bind("5 - JC", "JC UI Toggle", Toggle.On, "If set to true, the Jewelcrafting UI will be used when Jewelcrafting is installed. This config option is dependant on the mod being present. Reboot your game for the toggle to take effect.");
+        ChangeELBackground = Config.Bind("5 - EL", "Change EL Background", Toggle.On, "If set to On, the merchant panel of EpicLoot gets the custom background when Use Custom Backgrounds is On.");
 
         if (Chainloader.PluginInfos.ContainsKey("org.bepinex.plugins.jewelcrafting")) //Fix for UI stuff when jewelcrafting is installed
         {
@@ -383,6 +386,7 @@ public class MinimalUIPlugin : BaseUnityPlugin
             CustomGpBarRotation = Config.Bind("4.5 - Rotations", "GP Bar Rotation", 90, "Rotation of the GP bar");
         }
         #endregion
+        FejdStartupAwakePatch.transparentShader = Shader.Find("UI/Default");
         CraftingSprite = loadSprite("MUI_CraftingIcon64x64.png", true);
         InventorySprite = loadSprite("MUI_InventoryIcon64x64.png", true);
         CustomBarBackground = loadSprite("MUI_custombar.png", true);

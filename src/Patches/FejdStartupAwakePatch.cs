@@ -10,8 +10,8 @@ namespace MinimalUI.Patches;
 public static class FejdStartupAwakePatch
 {
     /// <summary>
-    /// Holds the "litpanel" material and its shader as found. transparentShader is only read here,
-    /// so it must be assigned before FejdStartup.Awake runs.
+    /// Holds the "litpanel" material and its shader as found. transparentShader, the engine's plain
+    /// UI shader, is assigned in the plug-in's Awake, before FejdStartup.Awake runs.
     /// </summary>
     public static Shader originalShader;
     public static Material originalMaterial;

@@ -63,7 +63,7 @@ static class HudUpdatePatch
 
 		// A drag is handled only in edit mode, with the left button held and the mouse moved since
 		// the last frame.
-		if (TemplateUI.HudUpdatePatchCheckTemplateActive.isEditing && Input.GetKey(KeyCode.Mouse0) && _lastMousePos != mousePosition)
+		if (UI.TemplateUI.HudUpdatePatchCheckTemplateActive.isEditing && Input.GetKey(KeyCode.Mouse0) && _lastMousePos != mousePosition)
 		{
 			Rect hotkeyBarRect = Rect.zero;
 			

@@ -184,6 +184,9 @@ internal static class InventoryGuiAwakePatch
         {
             MinimalUIPlugin.MinimalUILogger.LogError("InventoryGUIAwake: " + ex);
         }
+
+        // A "Create Panel Buttons" already On in the settings file takes effect here.
+        InventoryGuiPatch.TogglePanelButtons(null, null);
     }
 }
 

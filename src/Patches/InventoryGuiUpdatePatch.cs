@@ -26,8 +26,8 @@ static class InventoryGuiUpdatePatch
         }
 
         // 9999 marks an unset position; the game's own anchor is captured once as the default.
-        // This check needs both axes unset, the others need either.
-        if (MinimalUIPlugin.InventoryPosition.Value.x == 9999f && MinimalUIPlugin.InventoryPosition.Value.y == 9999f)
+        // Either axis unset takes it, as for the other panels.
+        if (MinimalUIPlugin.InventoryPosition.Value.x == 9999f || MinimalUIPlugin.InventoryPosition.Value.y == 9999f)
         {
             MinimalUIPlugin.InventoryPosition.Value = __instance.m_player.anchorMin;
         }
@@ -78,7 +78,7 @@ static class InventoryGuiUpdatePatch
         
         // Request to move one of the inventory parts using the left mouse
         // button while simultaneously dragging and only one thing is moving.
-        if (TemplateUI.HudUpdatePatchCheckTemplateActive.isEditing &&
+        if (UI.TemplateUI.HudUpdatePatchCheckTemplateActive.isEditing &&
             Input.GetKey(KeyCode.Mouse0) &&
             MinimalUIPlugin.LastMousePos != mousePosition)
         {

@@ -20,8 +20,8 @@ internal static class InventoryGui_Update_Patch
         // When both exist, the EAQS grid background replaces EquipmentBkg.
         if (__instance.m_player.Find("EAQS/EquipmentSlotGrid/EquipmentSlotGridBkg")) EaqBkg = __instance.m_player.Find("EAQS/EquipmentSlotGrid/EquipmentSlotGridBkg").gameObject.GetComponent<Image>();
 
-        if (BraroraEaqHotbarBkg != null) return;
+        if (RandysEaqHotbarBkg != null) return;
         
-        if (__instance.m_player.Find("EAQS/QuickSlotGrid/QuickSlotGridBkg")) BraroraEaqHotbarBkg = __instance.m_player.Find("EAQS/QuickSlotGrid/QuickSlotGridBkg").gameObject.GetComponent<Image>();
+        if (__instance.m_player.Find("EAQS/QuickSlotGrid/QuickSlotGridBkg")) RandysEaqHotbarBkg = __instance.m_player.Find("EAQS/QuickSlotGrid/QuickSlotGridBkg").gameObject.GetComponent<Image>();
     }
 }

@@ -33,7 +33,7 @@ static class InventoryGridUpdateGuiPatch
 		string text = "";
 		if (qualityLvl > 1)
 		{
-			if (MinimalUIPlugin.ShowAsStars.Value == MinimalUIPlugin.Toggle.Off)
+			if (MinimalUIPlugin.ShowAsStars.Value == MinimalUIPlugin.Toggle.On)
 			{
 				element.m_quality.textWrappingMode = TextWrappingModes.PreserveWhitespaceNoWrap;
 				if (qualityLvl >= 5)
@@ -71,7 +71,7 @@ static class InventoryGridUpdateGuiPatch
 		// on the reused slot element.
 		Object.Destroy(element.m_quality.GetComponent<Outline>());
 		// Only the star form for levels 2 to 4 is shrunk to size 11.
-		element.m_quality.text = MinimalUIPlugin.ShowAsStars.Value == MinimalUIPlugin.Toggle.Off && qualityLvl is < 5 and > 1 ? "<size=11>" + text + "</size>" : text;
+		element.m_quality.text = MinimalUIPlugin.ShowAsStars.Value == MinimalUIPlugin.Toggle.On && qualityLvl is < 5 and > 1 ? "<size=11>" + text + "</size>" : text;
 		element.m_quality.color = MinimalUIPlugin.QualColor.Value;
 		element.m_quality.rectTransform.anchoredPosition = new Vector2(-4f, -6f);
 	}

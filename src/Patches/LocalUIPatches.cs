@@ -7,9 +7,6 @@ using MinimalUI.Extensions;
 
 using UnityEngine;
 using UnityEngine.UI;
-using GUIFramework;
-using Valheim.UI;
-using Splatform;
 
 
 namespace MinimalUI.Patches

@@ -17,7 +17,7 @@ static class HudAwakePatch2
 	{
 		// Cached once, so the weight label does not call Localize every frame.
 		localizedWeightText = Localization.instance.Localize("$item_weight");
-		if (MinimalUIPlugin.WeightDisplay.Value == MinimalUIPlugin.Toggle.Off)
+		if (MinimalUIPlugin.WeightDisplay.Value == MinimalUIPlugin.Toggle.On)
 		{
 			HudUpdateStatusEffectsPatch.CreateWeightSe(MinimalUIPlugin.WeightDisplay.Value == MinimalUIPlugin.Toggle.On);
 		}
@@ -37,8 +37,8 @@ static class HudUpdateStatusEffectsPatch
 	private static float entrySpacingEffects;
 	static void Postfix(Hud __instance, List<StatusEffect> statusEffects)
 	{
-		// The weight entry is updated only while WeightDisplay is Off.
-		if (MinimalUIPlugin.WeightDisplay.Value != MinimalUIPlugin.Toggle.Off) return;
+		// The weight entry is updated only while WeightDisplay is On.
+		if (MinimalUIPlugin.WeightDisplay.Value != MinimalUIPlugin.Toggle.On) return;
 		CreateWeightSe(MinimalUIPlugin.WeightDisplay.Value == MinimalUIPlugin.Toggle.On);
 		
 		Player player = Player.m_localPlayer;
@@ -65,13 +65,13 @@ static class HudUpdateStatusEffectsPatch
 			                  + Mathf.RoundToInt(lerpedColor.b * 255).ToString("X2");
 			
 			
-			Name.text = MinimalUIPlugin.ShowDirectWeight.Value == MinimalUIPlugin.Toggle.Off ? $"{HudAwakePatch2.localizedWeightText} <color=#{hexColor}>{cweight:0.#} / {mweight:0.#}</color>" : $"{HudAwakePatch2.localizedWeightText} <color=#{hexColor}>{percentageWeight:0.#} %</color>";
+			Name.text = MinimalUIPlugin.ShowDirectWeight.Value == MinimalUIPlugin.Toggle.On ? $"{HudAwakePatch2.localizedWeightText} <color=#{hexColor}>{cweight:0.#} / {mweight:0.#}</color>" : $"{HudAwakePatch2.localizedWeightText} <color=#{hexColor}>{percentageWeight:0.#} %</color>";
 		}
 		else
 		{
 			HudAwakePatch2.WeightSEGO.GetComponent<RectTransform>().anchoredPosition = new Vector3(-4f - num * Hud.instance.m_statusEffectSpacing, 0f);
 			
-			tmptxt.text = MinimalUIPlugin.ShowDirectWeight.Value == MinimalUIPlugin.Toggle.Off ? $"{cweight:0.#} / {mweight:0.#}" : $"{percentageWeight:0.#} %";
+			tmptxt.text = MinimalUIPlugin.ShowDirectWeight.Value == MinimalUIPlugin.Toggle.On ? $"{cweight:0.#} / {mweight:0.#}" : $"{percentageWeight:0.#} %";
 			tmptxt.color = lerpedColor;
 		}
 

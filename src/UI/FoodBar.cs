@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using static MinimalUI.UI.MonoScripts.DragWindowCntrl;
 
 namespace MinimalUI.UI
 {
@@ -36,9 +35,9 @@ namespace MinimalUI.UI
                 CustomBars.Food2 = CustomBars.FoodPanel.Find("food2").GetComponent<RectTransform>();
                 CustomBars.Foodicon = CustomBars.FoodPanel.Find("foodicon (1)").GetComponent<RectTransform>();
 
-                CustomBars.FoodPanel.Find("food0").gameObject.ApplyDragWindowCntrl();
-                CustomBars.FoodPanel.Find("food1").gameObject.ApplyDragWindowCntrl();
-                CustomBars.FoodPanel.Find("food2").gameObject.ApplyDragWindowCntrl();
+                MinimalUIPlugin.ApplyDragWindowCntrl(CustomBars.FoodPanel.Find("food0").gameObject);
+                MinimalUIPlugin.ApplyDragWindowCntrl(CustomBars.FoodPanel.Find("food1").gameObject);
+                MinimalUIPlugin.ApplyDragWindowCntrl(CustomBars.FoodPanel.Find("food2").gameObject);
 
                 // Slots and icon are turned back by the panel angle so they read upright.
                 CustomBars.Food0.localEulerAngles = new Vector3(0f, 0f, -angle);
@@ -54,16 +53,16 @@ namespace MinimalUI.UI
 
                 // The three slots and the whole panel each keep their own saved position and
                 // scale, so each can be moved and sized on its own.
-                MinimalUIPlugin.SaveWindowPositions(CustomBars.FoodPanel.Find("food0").gameObject, true);
-                MinimalUIPlugin.SaveWindowPositions(CustomBars.FoodPanel.Find("food1").gameObject, true);
-                MinimalUIPlugin.SaveWindowPositions(CustomBars.FoodPanel.Find("food2").gameObject, true);
-                MinimalUIPlugin.SaveWindowPositions(CustomBars.FoodPanel.gameObject, true);
+                UIUtil.SaveWindowPositions(CustomBars.FoodPanel.Find("food0").gameObject, true);
+                UIUtil.SaveWindowPositions(CustomBars.FoodPanel.Find("food1").gameObject, true);
+                UIUtil.SaveWindowPositions(CustomBars.FoodPanel.Find("food2").gameObject, true);
+                UIUtil.SaveWindowPositions(CustomBars.FoodPanel.gameObject, true);
 
-                MinimalUIPlugin.SaveWindowScale(CustomBars.FoodPanel.Find("food0").gameObject, true, MinimalUIPlugin.CustomFoodBarScale.Value);
-                MinimalUIPlugin.SaveWindowScale(CustomBars.FoodPanel.Find("food1").gameObject, true, MinimalUIPlugin.CustomFood1Scale.Value);
-                MinimalUIPlugin.SaveWindowScale(CustomBars.FoodPanel.Find("food2").gameObject, true, MinimalUIPlugin.CustomFood2Scale.Value);
-                MinimalUIPlugin.SaveWindowScale(CustomBars.FoodPanel.gameObject, true, MinimalUIPlugin.CustomFood3Scale.Value);
-                MinimalUIPlugin.SaveWindowRotation(CustomBars.FoodPanel.gameObject, MinimalUIPlugin.CustomFoodBarRotation.Value);
+                UIUtil.SaveWindowScale(CustomBars.FoodPanel.Find("food0").gameObject, true, MinimalUIPlugin.CustomFoodBarScale.Value);
+                UIUtil.SaveWindowScale(CustomBars.FoodPanel.Find("food1").gameObject, true, MinimalUIPlugin.CustomFood1Scale.Value);
+                UIUtil.SaveWindowScale(CustomBars.FoodPanel.Find("food2").gameObject, true, MinimalUIPlugin.CustomFood2Scale.Value);
+                UIUtil.SaveWindowScale(CustomBars.FoodPanel.gameObject, true, MinimalUIPlugin.CustomFood3Scale.Value);
+                UIUtil.SaveWindowRotation(CustomBars.FoodPanel.gameObject, MinimalUIPlugin.CustomFoodBarRotation.Value);
                 MinimalUIPlugin.ToggleFoodHealthPanel(null, null);
             }
             catch (Exception e)

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using static MinimalUI.UI.MonoScripts.DragWindowCntrl;
 
 namespace MinimalUI.UI
 {
@@ -18,8 +17,8 @@ namespace MinimalUI.UI
                 Transform gp = MinimalUIPlugin.HudrootTransform.Find("GuardianPower");
                 CustomBars.GpBarRoot = UnityEngine.Object.Instantiate(Hud.instance.m_healthBarRoot, MinimalUIPlugin.HudrootTransform);
                 CustomBars.GpBarRoot.gameObject.name = "MUI_GuardianPowerBar";
-                CustomBars.GpBarRoot.gameObject.ApplyDragWindowCntrl();
-                gp.gameObject.ApplyDragWindowCntrl();
+                MinimalUIPlugin.ApplyDragWindowCntrl(CustomBars.GpBarRoot.gameObject);
+                MinimalUIPlugin.ApplyDragWindowCntrl(gp.gameObject);
 
                 // Stock child positions are stored before being moved so they can be restored
                 // elsewhere.
@@ -56,7 +55,7 @@ namespace MinimalUI.UI
                     CustomBars.GpBarRoot.Find("fast").Find("bar").Find("HealthText").gameObject.SetActive(false);
 
                     CustomBars.GpBarRoot.GetComponent<RectTransform>().anchoredPosition = new Vector2(position.x, CustomBars.GpBarRoot.GetComponent<RectTransform>().anchoredPosition.y + 45);
-                    CustomBars.GpText = UnityEngine.Object.Instantiate(CustomBars.GpBarRoot.Find("fast").Find("bar").Find("HealthText").GetComponent<Text>(), CustomBars.GpBarRoot);
+                    CustomBars.GpText = UnityEngine.Object.Instantiate(CustomBars.GpBarRoot.Find("fast").Find("bar").Find("HealthText").GetComponent<TMPro.TMP_Text>(), CustomBars.GpBarRoot);
                     CustomBars.GpText.GetComponent<RectTransform>().localEulerAngles = new Vector3(0, 0, -angle);
                 }
 
@@ -87,9 +86,9 @@ namespace MinimalUI.UI
                 CustomBars.GpBarFast.m_changeDelay = Hud.instance.m_staminaBar2Fast.m_changeDelay;
                 CustomBars.GpBarFast.m_smoothSpeed = Hud.instance.m_staminaBar2Fast.m_smoothSpeed;
 
-                MinimalUIPlugin.SaveWindowPositions(CustomBars.GpBarRoot.gameObject, true);
-                MinimalUIPlugin.SaveWindowScale(CustomBars.GpBarRoot.gameObject, true, MinimalUIPlugin.CustomGpBarScale.Value);
-                MinimalUIPlugin.SaveWindowRotation(CustomBars.GpBarRoot.gameObject, MinimalUIPlugin.CustomGpBarRotation.Value);
+                UIUtil.SaveWindowPositions(CustomBars.GpBarRoot.gameObject, true);
+                UIUtil.SaveWindowScale(CustomBars.GpBarRoot.gameObject, true, MinimalUIPlugin.CustomGpBarScale.Value);
+                UIUtil.SaveWindowRotation(CustomBars.GpBarRoot.gameObject, MinimalUIPlugin.CustomGpBarRotation.Value);
                 MinimalUIPlugin.TurnOffMuigpBar(null, null);
             }
             catch (Exception e)

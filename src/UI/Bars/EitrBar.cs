@@ -22,7 +22,7 @@ namespace MinimalUI.UI.Bars
                 // loaded or saved.
                 CustomBars.EitrBarRoot.gameObject.name = "MUI_EitrBar";
 
-                DragWindowCntrl.ApplyDragWindowCntrl(CustomBars.EitrBarRoot.gameObject);
+                MinimalUIPlugin.ApplyDragWindowCntrl(CustomBars.EitrBarRoot.gameObject);
 
                 // Integer division snaps the stored value to quarter turns. A stored 0 gives 90,
                 // 90 gives 0, 180 gives -90, 135 gives 0, and 360 gives 90 again.

@@ -1,7 +1,6 @@
 using HarmonyLib;
 using MinimalUI.UI.TemplateUI;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 
 namespace MinimalUI.UI.TemplateUI
 {
