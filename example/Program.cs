@@ -15,18 +15,17 @@ Paths.BepInExRootPath = Path.Combine(gameFolder, "BepInEx");
 Console.WriteLine($"Game folder: {gameFolder}");
 Chainloader.LoadPlugin<MinimalUIPlugin>();
 
-// The main menu, then the game.
+// The main menu, then the game. No minimap: its skin's prefab is in the map bundle, a blank placeholder here.
 var menu = new GameObject("FejdStartup").AddComponent<FejdStartup>();
 Host.Frame();
 UnityEngine.Object.Destroy(menu.gameObject);
 
 var player = new GameObject("Player").AddComponent<Player>();
-player.m_maxHealth = player.m_health = 100f;
+player.m_baseHP = player.m_maxHealth = player.m_health = 100f;
 new GameObject("MessageHud").AddComponent<MessageHud>();
 new GameObject("Menu").AddComponent<Menu>();
 new GameObject("InventoryGui").AddComponent<InventoryGui>();
 new GameObject("Hud").AddComponent<Hud>();
-new GameObject("Minimap").AddComponent<Minimap>();
 Host.Frame();
 
 // A hit, then a meal.

@@ -39,11 +39,12 @@ public class ManualLogSource
     public string SourceName { get; }
     public event EventHandler<LogEventArgs> LogEvent;
 
-    // Prints to the console and raises LogEvent (tests listen to it).
+    // Prints to the console (not debug messages, which the loader's console leaves out by default) and
+    // raises LogEvent (tests listen to it).
     public void Log(LogLevel level, object data)
     {
         var args = new LogEventArgs(data, level, this);
-        Console.WriteLine(args.ToString());
+        if (level != LogLevel.Debug) Console.WriteLine(args.ToString());
         LogEvent?.Invoke(this, args);
     }
 
