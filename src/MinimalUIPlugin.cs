@@ -422,9 +422,13 @@ public class MinimalUIPlugin : BaseUnityPlugin
         Config.Save();
     }
 
+    // Held by the plug-in, so that they live, and raise their events, as long as it does.
+    private FileSystemWatcher watcher;
+    private FileSystemWatcher imageWatcher;
+
     private void SetupWatcher()
     {
-        FileSystemWatcher watcher = new(Paths.ConfigPath, ConfigFileName);
+        watcher = new(Paths.ConfigPath, ConfigFileName);
         watcher.Changed += ReadConfigValues;
         watcher.Created += ReadConfigValues;
         watcher.Renamed += ReadConfigValues;
@@ -432,7 +436,7 @@ public class MinimalUIPlugin : BaseUnityPlugin
         watcher.SynchronizingObject = ThreadingHelper.SynchronizingObject;
         watcher.EnableRaisingEvents = true;
 
-        FileSystemWatcher imageWatcher = new(Paths.ConfigPath, "MUI_*.png");
+        imageWatcher = new(Paths.ConfigPath, "MUI_*.png");
         imageWatcher.Changed += ReloadImagesFromFolder;
         imageWatcher.Created += ReloadImagesFromFolder;
         imageWatcher.Renamed += ReloadImagesFromFolder;
@@ -547,8 +551,13 @@ public class MinimalUIPlugin : BaseUnityPlugin
 
             if (InventoryGui.instance != null)
             {
-                InventoryGui.instance.m_player.Find("AzuEquipmentBkg").GetComponent<Image>().sprite = JCspritePlayerInvPanel;
-                InventoryGui.instance.m_player.Find("AzuEquipmentBkg").GetComponent<Image>().color = AlphaElement.Value;
+                // Only another plug-in's equipment panel has it, as in the custom backgrounds below.
+                Transform get = InventoryGui.instance.m_player.Find("AzuEquipmentBkg");
+                if (get != null)
+                {
+                    get.GetComponent<Image>().sprite = JCspritePlayerInvPanel;
+                    get.GetComponent<Image>().color = AlphaElement.Value;
+                }
                 TextInput.instance.m_panel.GetComponent<Image>().sprite = JCspriteSplitDialog;
                 TextInput.instance.m_panel.GetComponent<Image>().color = AlphaElement.Value;
             }

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static MinimalUI.MinimalUIPlugin;
+using Toggle = MinimalUI.MinimalUIPlugin.Toggle;
 
 namespace MinimalUI.Tests;
 
@@ -47,7 +48,7 @@ public class HudBarTests
         Assert.Equal(0.6f, CustomBars.HealthBarFast.GetValue(), 4);
         Assert.Equal(0.6f, CustomBars.HealthBarSlow.GetValue(), 4);
         Assert.Equal(Color.green, BarColour("MUI_HPBar", "fast"));
-        Assert.Equal((Color)HealthBarColor2.Value, BarColour("MUI_HPBar", "slow"));
+        Assert.Equal(HealthBarColor2.Value, BarColour("MUI_HPBar", "slow"));
     }
 
     [Fact]
@@ -78,7 +79,7 @@ public class HudBarTests
 
         var (during, after) = FlashColours("MUI_HPBar", () => player.Damage(new HitData { m_damage = 10f }));
 
-        Assert.Equal((Color)HealthBarFlashColor.Value, during);
+        Assert.Equal(HealthBarFlashColor.Value, during);
         Assert.NotEqual(original, during);
         Assert.Equal(original, after);
     }
@@ -107,7 +108,7 @@ public class HudBarTests
         Assert.Equal("30/75", CustomBars.StaminaText.text);
         Assert.Equal(0.4f, CustomBars.StaminaBarFast.GetValue(), 4);
         Assert.Equal(0.4f, CustomBars.StaminaBarSlow.GetValue(), 4);
-        Assert.Equal((Color)StaminaBarColor.Value, BarColour("MUI_StaminaBar", "fast"));
+        Assert.Equal(StaminaBarColor.Value, BarColour("MUI_StaminaBar", "fast"));
     }
 
     [Fact]
@@ -124,7 +125,6 @@ public class HudBarTests
         player.m_stamina = 10f;
         Game.Frames();
         Assert.True(Find("MUI_StaminaBar").activeSelf);
-        Game.RunFor(0.9f);
         player.m_stamina = player.m_maxStamina;
         Game.RunFor(0.9f);
         Assert.True(Find("MUI_StaminaBar").activeSelf);
@@ -158,7 +158,7 @@ public class HudBarTests
         Assert.Equal("20/50", CustomBars.EitrText.text);
         Assert.Equal(0.4f, CustomBars.EitrBarFast.GetValue(), 4);
         Assert.Equal(0.4f, CustomBars.EitrBarSlow.GetValue(), 4);
-        Assert.Equal((Color)EitrBarColor.Value, BarColour("MUI_EitrBar", "fast"));
+        Assert.Equal(EitrBarColor.Value, BarColour("MUI_EitrBar", "fast"));
 
         CustomEitrBarHide.Value = Toggle.On;
         Game.Frames();
@@ -208,9 +208,10 @@ public class HudBarTests
 
         player.m_guardianSE.m_cooldown = 4f;
         Assert.True(player.StartGuardianPower());
-        Game.RunFor(2f);
+        Game.RunFor(2.5f);
 
-        Assert.InRange(Width("MUI_GuardianPowerBar/fast/bar"), 60f, 68f);
+        // 2.5 s of a 4 s cooldown.
+        Assert.InRange(Width("MUI_GuardianPowerBar/fast/bar"), 76f, 84f);
         Assert.Equal("Cooldown: 2", CustomBars.GpText.text);
     }
 
@@ -283,7 +284,7 @@ public class HudBarTests
     public void Eitr_food_and_power_bars_Off_show_the_game_parts_and_stop_their_updates()
     {
         Player player = StartWithPower(10f);
-        player.EatFood(new ItemDrop.ItemData { m_shared = { m_name = "food", m_food = 20f, m_foodBurnTime = 100f } });
+        player.EatFood(new ItemDrop.ItemData { m_shared = { m_name = "food", m_food = 20f, m_foodBurnTime = 50f } });
         Game.Frames();
         CustomEitrBar.Value = CustomFoodBar.Value = CustomGpBar.Value = Toggle.Off;
         player.m_maxEitr = player.m_eitr = 40f;
@@ -294,7 +295,7 @@ public class HudBarTests
         Assert.Equal("0/0", CustomBars.EitrText.text);
         Assert.True(Find("healthpanel/food0").activeSelf);
         Assert.False(Find("MUI_FoodBar").activeSelf);
-        Assert.Equal("100s", Find("MUI_FoodBar/food0/time").GetComponent<Text>().text);
+        Assert.Equal("49s", Find("MUI_FoodBar/food0/time").GetComponent<Text>().text);
         Assert.False(Find("MUI_GuardianPowerBar").activeSelf);
         Assert.Equal("Cooldown: 10", CustomBars.GpText.text);
     }

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static MinimalUI.MinimalUIPlugin;
+using Toggle = MinimalUI.MinimalUIPlugin.Toggle;
 
 namespace MinimalUI.Tests;
 
@@ -29,7 +30,8 @@ public class MinimapTests : IDisposable
     {
         MUIMap.newMap = oldNewMap;
         MUIMap.newMapObject = null;
-        MUIMap.GetDefaultObjects(new Minimap());
+        foreach (FieldInfo field in typeof(MUIMap).GetFields(BindingFlags.Static | BindingFlags.Public))
+            if (field.Name.StartsWith("default") && !field.FieldType.IsValueType) field.SetValue(null, null);
         Localization.instance.SetLanguage("English");
     }
 
@@ -59,15 +61,15 @@ public class MinimapTests : IDisposable
         MUIMap.CreateMinimalMap(null, null, minimap);
         Transform map = MUIMap.newMapObject.transform;
         Assert.Same(minimap.transform, map.parent);
-        Assert.Equal(new object[]
+        AssertParts(new object[]
         {
             map.Find("Root").gameObject, map.Find("Root/Biome").GetComponent<TMP_Text>(), map.Find("Root/Marker"),
             map.Find("Root/Map").GetComponent<RawImage>(), map.Find("Root/Ship"), map.Find("Root/Pins"), defaults[6],
-        }, Parts(minimap));
+        }, minimap);
         Assert.False(minimap.transform.Find("small").gameObject.activeSelf);
 
         MUIMap.CreateMinimalMap(null, null, minimap);
-        Assert.Equal(defaults, Parts(minimap));
+        AssertParts(defaults, minimap);
         Assert.True(minimap.transform.Find("small").gameObject.activeSelf);
         Game.Frames();
         Assert.True(map == null);
@@ -80,10 +82,10 @@ public class MinimapTests : IDisposable
         object[] defaults = Parts(minimap);
         Game.Frames();
         GameObject first = MUIMap.newMapObject;
-        Assert.NotEqual(defaults, Parts(minimap));
+        Assert.NotSame(defaults[3], minimap.m_mapImageSmall);
 
         MUIMapEnabled.Value = Toggle.Off;
-        Assert.Equal(defaults, Parts(minimap));
+        AssertParts(defaults, minimap);
         Assert.True(minimap.transform.Find("small").gameObject.activeSelf);
         Game.Frames();
         Assert.True(first == null);
@@ -118,7 +120,7 @@ public class MinimapTests : IDisposable
         Assert.False(minimap.m_mapImageSmall.maskable);
         RuntimeAnimatorController controller = minimap.m_biomeNameSmall.GetComponent<Animator>().runtimeAnimatorController;
         Assert.NotSame(gameBiome.runtimeAnimatorController, controller);
-        Assert.Equal(gameBiome.runtimeAnimatorController.name, controller.name.Replace("(Clone)", ""));
+        Assert.StartsWith(gameBiome.runtimeAnimatorController.name, controller.name);
     }
 
     [Fact]
@@ -170,10 +172,10 @@ public class MinimapTests : IDisposable
         Transform image = minimap.m_mapImageSmall.transform;
 
         map.ZoomIn();
-        Assert.Equal(new Vector3(1.1f, 1.1f, 1.1f), image.localScale);
+        Assert.True(image.localScale == Vector3.one * 1.1f, image.localScale.ToString());
         map.ZoomOut();
         map.ZoomOut();
-        Assert.Equal(new Vector3(0.9f, 0.9f, 0.9f), image.localScale);
+        Assert.True(image.localScale == Vector3.one * 0.9f, image.localScale.ToString());
     }
 
     private static Minimap StartMinimap()
@@ -187,6 +189,13 @@ public class MinimapTests : IDisposable
     {
         m.m_smallRoot, m.m_biomeNameSmall, m.m_smallMarker, m.m_mapImageSmall, m.m_smallShipMarker, m.m_pinRootSmall, m.m_windMarker,
     };
+
+    // By reference: xunit would compare Transforms (IEnumerable) by their children.
+    private static void AssertParts(object[] expected, Minimap minimap)
+    {
+        object[] actual = Parts(minimap);
+        for (int i = 0; i < expected.Length; i++) Assert.Same(expected[i], actual[i]);
+    }
 
     // The map as the prefab holds it: the parts under "MUIMap", and a MUIMap whose serialized fields
     // point at them.

@@ -71,6 +71,9 @@ public class InventoryGui : MonoBehaviour
         GameUI.Make(m_variantDialog, "VariantFrame/border (1)", typeof(Image));
         foreach (string dialog in new[] { "Trophies", "SplitDialog", "Skills", "Texts", "VariantDialog" })
             Fill(root.Find(dialog) as RectTransform).gameObject.SetActive(false);
+        // Their blur starts off, as in the game's prefab; the plug-in turns it on.
+        foreach (string dialog in new[] { "Trophies", "SplitDialog", "VariantDialog" })
+            root.Find(dialog + "/blur").gameObject.SetActive(false);
     }
 
     // The root is built active so that Awake patches see all of it (as in the game's prefab); it stays
