@@ -43,7 +43,8 @@ public class MinimapTests : IDisposable
         Assert.NotNull(map);
         Assert.Same(map.Find("Root/Map").GetComponent<RawImage>(), minimap.m_mapImageSmall);
 
-        Game.Start();
+        Game.Start(); // also clears away the map object
+        MUIMap.newMap = MakeMapPrefab();
         MUIMapEnabled.Value = Toggle.Off;
         minimap = StartMinimap();
         Assert.Null(minimap.transform.Find("MUIMap"));
