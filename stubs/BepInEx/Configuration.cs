@@ -166,8 +166,6 @@ public sealed class ConfigDefinition : IEquatable<ConfigDefinition>
     public bool Equals(ConfigDefinition other) => other is not null && Section == other.Section && Key == other.Key;
     public override bool Equals(object obj) => Equals(obj as ConfigDefinition);
     public override int GetHashCode() => HashCode.Combine(Section, Key);
-    public static bool operator ==(ConfigDefinition a, ConfigDefinition b) => a?.Equals(b) ?? b is null;
-    public static bool operator !=(ConfigDefinition a, ConfigDefinition b) => !(a == b);
     public override string ToString() => Section + "." + Key;
 }
 
@@ -177,12 +175,10 @@ public class ConfigDescription
     {
         Description = description ?? throw new ArgumentNullException(nameof(description));
         AcceptableValues = acceptableValues;
-        Tags = tags ?? Array.Empty<object>();
     }
 
     public string Description { get; }
     public AcceptableValueBase AcceptableValues { get; }
-    public object[] Tags { get; }
 }
 
 public abstract class ConfigEntryBase

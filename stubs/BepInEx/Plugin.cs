@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using BepInEx.Bootstrap;
 using BepInEx.Configuration;
-using BepInEx.Logging;
 using UnityEngine;
 
 namespace BepInEx
@@ -50,7 +49,6 @@ namespace BepInEx
 
     public class PluginInfo
     {
-        public BepInPlugin Metadata { get; set; }
         public BaseUnityPlugin Instance { get; set; }
     }
 
@@ -66,14 +64,10 @@ namespace BepInEx
         {
             var metadata = GetType().GetCustomAttribute<BepInPlugin>()
                 ?? throw new InvalidOperationException($"{GetType().FullName} has no [BepInPlugin] attribute");
-            Info = Chainloader.PluginInfos.TryGetValue(metadata.GUID, out var info) ? info : new PluginInfo { Metadata = metadata };
-            Logger = BepInEx.Logging.Logger.CreateLogSource(metadata.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), false, metadata);
         }
 
-        public PluginInfo Info { get; }
         public ConfigFile Config { get; }
-        protected ManualLogSource Logger { get; }
     }
 
     // Runs calls queued from any thread on the main thread, in this component's Update (i.e. on the next Host.Frame).
@@ -82,12 +76,10 @@ namespace BepInEx
         private static readonly CallQueue Queue = new();
         private static Thread _mainThread;
 
-        public static ThreadingHelper Instance { get; private set; }
         public static ISynchronizeInvoke SynchronizingObject => Queue;
 
         private void Awake()
         {
-            Instance = this;
             _mainThread = Thread.CurrentThread;
         }
 
@@ -158,7 +150,7 @@ namespace BepInEx.Bootstrap
                 UnityEngine.Object.DontDestroyOnLoad(ManagerObject);
                 ManagerObject.AddComponent<ThreadingHelper>();
             }
-            var info = new PluginInfo { Metadata = metadata };
+            var info = new PluginInfo();
             PluginInfos[metadata.GUID] = info;
             info.Instance = (BaseUnityPlugin)ManagerObject.AddComponent(type);
             // The loaded plug-in's settings file is written with every entry it bound.

@@ -62,7 +62,6 @@ public readonly struct KeyboardShortcut : IEquatable<KeyboardShortcut>
 
     public bool IsDown() => MainKey != KeyCode.None && Input.GetKeyDown(MainKey) && ModifiersHeld();
     public bool IsPressed() => MainKey != KeyCode.None && Input.GetKey(MainKey) && ModifiersHeld();
-    public bool IsUp() => MainKey != KeyCode.None && Input.GetKeyUp(MainKey) && ModifiersHeld();
 
     private bool ModifiersHeld() => Modifiers.All(Input.GetKey);
 
@@ -81,8 +80,6 @@ public readonly struct KeyboardShortcut : IEquatable<KeyboardShortcut>
     public bool Equals(KeyboardShortcut other) => MainKey == other.MainKey && Modifiers.SequenceEqual(other.Modifiers);
     public override bool Equals(object obj) => obj is KeyboardShortcut other && Equals(other);
     public override int GetHashCode() => Modifiers.Aggregate((int)MainKey, (h, k) => h * 31 + (int)k);
-    public static bool operator ==(KeyboardShortcut a, KeyboardShortcut b) => a.Equals(b);
-    public static bool operator !=(KeyboardShortcut a, KeyboardShortcut b) => !a.Equals(b);
 }
 
 // Text form of each supported setting type in the file.

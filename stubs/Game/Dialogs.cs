@@ -84,14 +84,11 @@ public class Trader : MonoBehaviour
 
 public class StoreGui : MonoBehaviour
 {
-    public static StoreGui instance;
-
     public GameObject m_rootPanel;
     public Trader m_trader;
 
     public void Awake()
     {
-        instance = this;
         m_rootPanel = GameUI.Make(transform, "Store", typeof(Image)).gameObject;
         GameUI.Make(m_rootPanel.transform, "border (1)", typeof(Image));
         GameUI.Make(m_rootPanel.transform, "SellPanel", typeof(Image));

@@ -72,15 +72,12 @@ public class Settings : MonoBehaviour
 
 public class FejdStartup : MonoBehaviour
 {
-    public static FejdStartup instance;
-
     public GameObject m_pleaseWait;
     public GameObject m_manageSavesMenu;
     public GameObject m_connectionFailedPanel;
 
     public void Awake()
     {
-        instance = this;
         GameUI.Make(transform, "CharacterSelection/SelectCharacter/BottomWindow", typeof(Image));
         GameUI.Make(transform, "CharacterSelection/SelectCharacter/RemoveCharacterDialog/Dialog", typeof(Image));
         GameUI.Make(transform, "CharacterSelection/NewCharacterPanel/NamePanel/bkg", typeof(Image));

@@ -238,7 +238,6 @@ public class InventoryGrid : MonoBehaviour
     public class Element
     {
         public Vector2i m_pos;
-        public GameObject m_go;
         public Image m_icon;
         public TMP_Text m_amount;
         public TMP_Text m_quality;
@@ -270,7 +269,6 @@ public class InventoryGrid : MonoBehaviour
                     m_elements.Add(new Element
                     {
                         m_pos = new Vector2i(x, y),
-                        m_go = go.gameObject,
                         m_icon = GameUI.Make(go, "icon", typeof(Image)).Fill().GetComponent<Image>(),
                         m_amount = GameUI.Make(go, "amount", typeof(TextMeshProUGUI)).At(1, 1, 1, 1, -4, -2, 60, 20).GetComponent<TMP_Text>(),
                         m_quality = GameUI.Make(go, "quality", typeof(TextMeshProUGUI), typeof(Outline)).At(1, 0, 1, 0, -4, 2, 20, 20).GetComponent<TMP_Text>(),

@@ -24,8 +24,6 @@ public class Texture2D : Texture
     {
         if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color;
     }
-    public Color GetPixel(int x, int y) =>
-        pixels.Length == 0 ? default : pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
     public void Apply() { }
 
     internal override Object CloneAsset() { var t = (Texture2D)base.CloneAsset(); t.pixels = (Color[])pixels.Clone(); return t; }
@@ -45,21 +43,17 @@ public static class ImageConversion
     }
 }
 
-public class RenderTexture : Texture
-{
-    public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
-}
+public class RenderTexture : Texture { }
 
 public sealed class Sprite : Object
 {
     public Texture2D texture { get; private set; }
     public Rect rect { get; private set; }
-    public Vector2 pivot { get; private set; } // in pixels, as in Unity
 
     Sprite() { }
 
     public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-        new() { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height) };
+        new() { texture = texture, rect = rect };
 }
 
 public class Material : Object
@@ -130,8 +124,6 @@ public sealed class AssetBundle : Object
     }
 }
 
-public sealed class Font : Object { }
-
 public class RuntimeAnimatorController : Object { }
 
 public sealed class Animator : Behaviour
@@ -144,5 +136,3 @@ public sealed class Camera : Behaviour
     // The first enabled, active camera; null unless one is made.
     public static Camera main => Live<Camera>().FirstOrDefault(c => c.isActiveAndEnabled);
 }
-
-public sealed class Canvas : Behaviour { }

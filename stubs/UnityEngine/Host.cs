@@ -97,7 +97,6 @@ public static class Input
     public static Vector3 mousePosition { get; set; }
     public static bool GetKey(KeyCode key) => held.Contains(key);
     public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-    public static bool GetKeyUp(KeyCode key) => up.Contains(key);
 
     // Host-side: a key (or KeyCode.Mouse0..) going from released to held is also "down" until the end of the next frame.
     public static void SetKey(KeyCode key, bool held)
@@ -117,8 +116,6 @@ public static class Screen
 
 public static class Debug
 {
-    public static void Log(object message) => Console.WriteLine(message);
-    public static void LogWarning(object message) => Console.WriteLine("[Warning] " + message);
     public static void LogError(object message) => Console.WriteLine("[Error] " + message);
     public static void LogException(Exception exception) => Console.WriteLine("[Exception] " + exception);
 }
