@@ -384,18 +384,12 @@ public class SkinTests
         });
     }
 
-    // Game.Start's objects, made after the Alpha (and custom backgrounds) are set so their Awake patches see them.
-    private static void StartTinted(bool customBackgrounds = false)
+    // Alpha (and custom backgrounds) set before Game.Start's objects, so their Awake patches see them.
+    private static void StartTinted(bool customBackgrounds = false) => Game.Start(() =>
     {
-        Game.Reset();
         AlphaElement.Value = Tint;
         if (customBackgrounds) CustomUI.Value = Toggle.On;
-        var player = Make<Player>();
-        player.m_maxHealth = player.m_health = player.m_baseHP = 100f;
-        foreach (Type type in new[] { typeof(MessageHud), typeof(Menu), typeof(Chat), typeof(TextInput), typeof(InventoryGui), typeof(Hud) })
-            new GameObject(type.Name).AddComponent(type);
-        Game.Frames();
-    }
+    });
 
     private static T Make<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
 

@@ -36,12 +36,13 @@ public static class Game
 
     /// <summary>
     /// A fresh game: only the loader's objects are left, every setting is back at its default and edit
-    /// mode is off; then a local player (100 health), the message HUD, menu, chat, text input,
-    /// inventory and HUD, and one frame.
+    /// mode is off; then the given settings, a local player (100 health), the message HUD, menu, chat,
+    /// text input, inventory and HUD, and one frame.
     /// </summary>
-    public static Player Start()
+    public static Player Start(Action settings = null)
     {
         Reset();
+        settings?.Invoke();
         var player = new GameObject("Player").AddComponent<Player>();
         player.m_maxHealth = player.m_health = player.m_baseHP = 100f;
         new GameObject("MessageHud").AddComponent<MessageHud>();
