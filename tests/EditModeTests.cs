@@ -133,6 +133,15 @@ public class EditModeTests
         Game.Press(KeyCode.Mouse1);
         Assert.False(Grid.activeSelf);
         Assert.False(InventoryGui.IsVisible());
+
+        // Back in edit mode, drags no longer snap to the hidden grid and G shows it again.
+        Game.Press(KeyCode.Escape);
+        Edit();
+        Vector2 before = HpBar.anchoredPosition;
+        DragHpBar(new Vector2(33, 0));
+        Near(before + new Vector2(33, 0), HpBar.anchoredPosition);
+        Game.Press(KeyCode.G);
+        Assert.True(Grid.activeSelf);
     }
 
     [Fact]

@@ -338,6 +338,10 @@ public class SkinTests
             Assert.Same(JCspriteContainer, ContainerBkgImage.sprite);
             Assert.Same(JCspriteBuildMenuPanel, BuildMenuPanelImage.sprite);
             Assert.NotNull(BuildMenuPanelImage.sprite);
+            var connect = Make<ConnectPanel>();
+            Game.Frames();
+            Assert.Same(JCspriteSkillsDialog, Img(connect.m_root, "Image/bkg").sprite);
+            Assert.NotNull(JCspriteSkillsDialog);
 
             WriteBackgrounds();
             StartTinted(customBackgrounds: true);

@@ -431,7 +431,7 @@ namespace MinimalUI.Patches
             background.color = MinimalUIPlugin.AlphaElement.Value;
             if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled)
             {
-                background.sprite = MinimalUIPlugin.SpriteSkillsDialog;
+                background.sprite = MinimalUIPlugin.JCspriteSkillsDialog;
             }
             if (MinimalUIPlugin.CustomUI.Value.IsOn())
             {

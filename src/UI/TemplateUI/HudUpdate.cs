@@ -37,6 +37,7 @@ namespace MinimalUI.UI.TemplateUI
 				{
 					if (MinimalUIPlugin.GridImageGO.activeSelf)
 						MinimalUIPlugin.GridImageGO.SetActive(false);
+					isGridSnapping = false;
 
 					// Returning to Hud makes the ShowTemplates call below close the inventory.
 					activeLayer = (int)Groups.Hud;
