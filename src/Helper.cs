@@ -240,9 +240,9 @@ namespace MinimalUI
     {
         static void Postfix(Player __instance)
         {
-            // StartingCooldown is set only when the cooldown after the call is not above zero. The
-            // value is read from the local player, not from __instance.
-            if ((double)__instance.m_guardianPowerCooldown > 0.0f)
+            // StartingCooldown is set only when the call started a cooldown. The value is read
+            // from the local player, not from __instance.
+            if ((double)__instance.m_guardianPowerCooldown <= 0.0f)
                 return;
             MinimalUIPlugin.StartingCooldown = Player.m_localPlayer.m_guardianPowerCooldown;
         }

@@ -230,6 +230,9 @@ public class MUIMap : MonoBehaviour
         ((Component)((Component)targetMinimap).transform.Find("small")).gameObject.SetActive(true);
         if (!destroy)
             return;
+        // The material and animator controller clones are assets, so they go with the map.
+        UnityEngine.Object.Destroy(((Graphic)MUIMap.internalsmallmap).material);
+        UnityEngine.Object.Destroy(((Component)MUIMap.internalbiometext).GetComponent<Animator>().runtimeAnimatorController);
         UnityEngine.Object.Destroy((UnityEngine.Object)MUIMap.newMapObject);
     }
 }

@@ -807,6 +807,12 @@ public class MinimalUIPlugin : BaseUnityPlugin
                 CustomizationPanelBkgImage.color = AlphaElement.Value;
             }
 
+            if (PleaseWaitPanelBkgImage != null)
+            {
+                PleaseWaitPanelBkgImage.sprite = SpriteSplitDialog;
+                PleaseWaitPanelBkgImage.color = AlphaElement.Value;
+            }
+
             if (ManageSavesMenuBkgImage != null)
             {
                 ManageSavesMenuBkgImage.sprite = SpriteSplitDialog;

@@ -369,6 +369,12 @@ public class EditModeTests
         Mouse(centre, new Vector2(10, 5), new Vector2(20, 15));
         Assert.Equal(start + new Vector2(30, 20), BuildMenuPosition.Value);
         Assert.Equal(BuildMenuPosition.Value, ((RectTransform)Hud.instance.m_pieceSelectionWindow.transform).anchoredPosition);
+
+        // At a canvas scale of 2 the menu sits twice its offset from the screen centre, and moves half the mouse's way.
+        GameObject.Find("LoadingGUI").GetComponent<CanvasScaler>().scaleFactor = 2f;
+        start = BuildMenuPosition.Value;
+        Mouse(centre + start + start, new Vector2(20, 10));
+        Assert.Equal(start + new Vector2(10, 5), BuildMenuPosition.Value);
     }
 
     [Fact]

@@ -188,6 +188,7 @@ public class HudBarTests
     public void PowerBar_on_cooldown_shows_the_time_and_fills_then_shows_ready()
     {
         StartWithPower(10f);
+        Assert.Equal(10f, StartingCooldown);
         Game.Frames();
         Assert.Equal("Cooldown: 10", CustomBars.GpText.text);
         float start = Width("MUI_GuardianPowerBar/fast/bar");

@@ -126,6 +126,8 @@ public class SkinTests
         Assert.Same(Img(Gui("Container"), "Weight/bkg"), ContainerWeightBkgImage);
         Assert.Same(Img(Gui("Trophies"), "TrophiesFrame/border (1)"), TrophiesBkgImage);
         Assert.Same(Img(Gui("Info"), "Bkg"), InfoPanelImage);
+        Assert.Equal(new Vector3(0f, -0.25f, 0f), Gui("Info/Bkg").localPosition);
+        Assert.Equal(new Vector3(0f, -0.25f, 0f), Gui("Info/Darken").localPosition);
         Assert.Same(Img(Gui("Crafting"), "Bkg"), CraftingPanelImage);
         Assert.All(new[] { ContainerBkgImage, ContainerWeightBkgImage, TrophiesBkgImage }, i => Assert.Equal(Tint, i.color));
         Assert.False(Game.Logged(LogLevel.Error, "InventoryGUIAwake"));

@@ -53,13 +53,12 @@ public static class FejdStartupAwakePatch
             {
                 if (assetBundle.isStreamedSceneAssetBundle && assetBundle)
                 {
-                    // This query is lazy, so its LoadAsset calls run only when the loop below
-                    // enumerates it, outside this try.
-                    enumerable2 = from path in assetBundle.GetAllAssetNames()
+                    // ToList runs the LoadAsset calls here, inside this try.
+                    enumerable2 = (from path in assetBundle.GetAllAssetNames()
                         select assetBundle.LoadAsset<Material>(path)
                         into shader
                         where shader != null
-                        select shader;
+                        select shader).ToList();
                 }
                 else
                 {

@@ -116,8 +116,8 @@ static class HudUpdatePatch
 			RectTransform windowRect = Hud.instance.m_pieceSelectionWindow.GetComponent<RectTransform>();
 			float scale2 = MinimalUIPlugin.BuildMenuScale.Value;
 			
-			float x2 = Screen.width / 2 * gameScale;
-			float y2 = Screen.height / 2 * gameScale;
+			float x2 = Screen.width / 2;
+			float y2 = Screen.height / 2;
 			
 			float x1 = x2 + (windowRect.anchoredPosition.x + windowRect.rect.x * scale2) * gameScale;
 			float y1 = y2 + (windowRect.anchoredPosition.y + windowRect.rect.y * scale2) * gameScale;

@@ -79,39 +79,39 @@ internal static class InventoryGuiAwakePatch
                     __1.gameObject.gameObject.SetActive(true);
                 }
             }
+        }
 
-            __instance.m_infoPanel.Find("Bkg")
-                    .GetComponent<RectTransform>().localPosition =
-                new Vector2(
-                    __instance.m_infoPanel.Find("Bkg").localPosition.x,
-                    __instance.m_infoPanel.Find("Bkg").localPosition.y - 0.25f);
-            __instance.m_infoPanel.Find("Bkg")
-                .GetComponent<RectTransform>().localScale = new Vector3(InfoPanelScale.Value, InfoPanelScale.Value + 0.65f, 1f);
+        __instance.m_infoPanel.Find("Bkg")
+                .GetComponent<RectTransform>().localPosition =
+            new Vector2(
+                __instance.m_infoPanel.Find("Bkg").localPosition.x,
+                __instance.m_infoPanel.Find("Bkg").localPosition.y - 0.25f);
+        __instance.m_infoPanel.Find("Bkg")
+            .GetComponent<RectTransform>().localScale = new Vector3(InfoPanelScale.Value, InfoPanelScale.Value + 0.65f, 1f);
 
-            __instance.m_infoPanel.Find("Darken").GetComponent<RectTransform>()
-                    .localPosition =
-                new Vector2(
-                    __instance.m_infoPanel.Find("Darken").localPosition.x,
-                    __instance.m_infoPanel.Find("Darken").localPosition.y - 0.25f);
-            __instance.m_infoPanel.Find("Darken")
-                .GetComponent<RectTransform>().localScale = new Vector3(InfoPanelScale.Value, 1f, 1f);
+        __instance.m_infoPanel.Find("Darken").GetComponent<RectTransform>()
+                .localPosition =
+            new Vector2(
+                __instance.m_infoPanel.Find("Darken").localPosition.x,
+                __instance.m_infoPanel.Find("Darken").localPosition.y - 0.25f);
+        __instance.m_infoPanel.Find("Darken")
+            .GetComponent<RectTransform>().localScale = new Vector3(InfoPanelScale.Value, 1f, 1f);
 
-            InfoPanelImage = __instance.m_infoPanel.Find("Bkg").gameObject.GetComponent<Image>();
-            CraftingPanelImage = __instance.m_crafting.Find("Bkg").gameObject.GetComponent<Image>();
+        InfoPanelImage = __instance.m_infoPanel.Find("Bkg").gameObject.GetComponent<Image>();
+        CraftingPanelImage = __instance.m_crafting.Find("Bkg").gameObject.GetComponent<Image>();
 
-            if (Jcui.Value == Toggle.On && JcInstalled)
-            {
-                InfoPanelImage.sprite = JCspriteInfoPanel;
-                CraftingPanelImage.sprite = JCspriteCraftingPanel;
-            }
+        if (Jcui.Value == Toggle.On && JcInstalled)
+        {
+            InfoPanelImage.sprite = JCspriteInfoPanel;
+            CraftingPanelImage.sprite = JCspriteCraftingPanel;
+        }
 
-            // The custom sprites are set after the Jcui sprites, so when both toggles are on, the
-            // custom ones win.
-            if (CustomUI.Value == Toggle.On)
-            {
-                InfoPanelImage.sprite = SpriteInfoPanel;
-                CraftingPanelImage.sprite = SpriteCraftingPanel;
-            }
+        // The custom sprites are set after the Jcui sprites, so when both toggles are on, the
+        // custom ones win.
+        if (CustomUI.Value == Toggle.On)
+        {
+            InfoPanelImage.sprite = SpriteInfoPanel;
+            CraftingPanelImage.sprite = SpriteCraftingPanel;
         }
 
         // Each Find below is chained without a null check. If any path is missing, the exception
@@ -262,10 +262,10 @@ internal static class InventoryGui_Update_Patch
 {
     private static void Postfix(InventoryGui __instance)
     {
-        // Once EaqBkg is found, this returns straight away, so the lookups below stop running on
+        // Once both are found, this returns straight away, so the lookups below stop running on
         // later frames. Until then they repeat every frame, because the equipment panels may not
         // exist yet.
-        if (EaqBkg != null) return;
+        if (EaqBkg != null && RandysEaqHotbarBkg != null) return;
 
         if (__instance.m_player.Find("EquipmentBkg"))
         {
@@ -279,8 +279,6 @@ internal static class InventoryGui_Update_Patch
             EaqBkg = __instance.m_player.Find("EAQS/EquipmentSlotGrid/EquipmentSlotGridBkg").gameObject.GetComponent<Image>();
         }
 
-        // RandysEaqHotbarBkg is only looked up on frames where EaqBkg was still null when this
-        // method started.
         if (RandysEaqHotbarBkg != null) return;
 
         if (__instance.m_player.Find("EAQS/QuickSlotGrid/QuickSlotGridBkg"))

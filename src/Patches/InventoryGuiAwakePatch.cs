@@ -69,49 +69,46 @@ internal static class InventoryGuiAwakePatch
                         item.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.SpritePlayerInvPanel;
                 }
             }
+        }
 
-            // This block sits inside the per-transform loop, so it runs and adds the same Armory
-            // image once per transform.
-            if (Chainloader.PluginInfos.ContainsKey("kg_SortedCraft"))
+        // After the loop, so the Armory image is styled and added once.
+        if (Chainloader.PluginInfos.ContainsKey("kg_SortedCraft"))
+        {
+            Transform bkg = __instance.m_crafting.transform.Find("kg_SortedCraftingUI(Clone)/Armory/bg");
+            if (bkg != null)
             {
-                Transform bkg = __instance.m_crafting.transform.Find("kg_SortedCraftingUI(Clone)/Armory/bg");
-                if (bkg != null)
-                {
-                    Image bkgImage = bkg.gameObject.GetComponent<Image>();
-                    MinimalUIPlugin.TransformBackgroundsPlayerInv.Add(bkgImage);
-                    bkgImage.color = MinimalUIPlugin.AlphaElement.Value;
-                    if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled) bkgImage.sprite = MinimalUIPlugin.JCspritePlayerInvPanel;
-                    if (MinimalUIPlugin.CustomUI.Value.IsOn())
-                        bkgImage.sprite = MinimalUIPlugin.SpritePlayerInvPanel;
-                }
+                Image bkgImage = bkg.gameObject.GetComponent<Image>();
+                MinimalUIPlugin.TransformBackgroundsPlayerInv.Add(bkgImage);
+                bkgImage.color = MinimalUIPlugin.AlphaElement.Value;
+                if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled) bkgImage.sprite = MinimalUIPlugin.JCspritePlayerInvPanel;
+                if (MinimalUIPlugin.CustomUI.Value.IsOn())
+                    bkgImage.sprite = MinimalUIPlugin.SpritePlayerInvPanel;
             }
+        }
 
 
-            // Also inside the loop, so each transform moves Bkg and Darken down another 0.25. For
-            // example, 40 transforms move them 10 units. Scale is assigned rather than multiplied,
-            // so it does not accumulate.
-            __instance.m_infoPanel.Find("Bkg").GetComponent<RectTransform>().localPosition = new Vector2(__instance.m_infoPanel.Find("Bkg").localPosition.x, __instance.m_infoPanel.Find("Bkg").localPosition.y - 0.25f);
-            // Y stretches beyond X by 0.65. InfoPanelScale 1.0 gives (1.0, 1.65), while Darken
-            // keeps Y at 1.
-            __instance.m_infoPanel.Find("Bkg").GetComponent<RectTransform>().localScale = new Vector3(MinimalUIPlugin.InfoPanelScale.Value, MinimalUIPlugin.InfoPanelScale.Value + 0.65f, 1);
+        // Bkg and Darken move down 0.25 once. Scale is assigned rather than multiplied.
+        __instance.m_infoPanel.Find("Bkg").GetComponent<RectTransform>().localPosition = new Vector2(__instance.m_infoPanel.Find("Bkg").localPosition.x, __instance.m_infoPanel.Find("Bkg").localPosition.y - 0.25f);
+        // Y stretches beyond X by 0.65. InfoPanelScale 1.0 gives (1.0, 1.65), while Darken
+        // keeps Y at 1.
+        __instance.m_infoPanel.Find("Bkg").GetComponent<RectTransform>().localScale = new Vector3(MinimalUIPlugin.InfoPanelScale.Value, MinimalUIPlugin.InfoPanelScale.Value + 0.65f, 1);
 
-            __instance.m_infoPanel.Find("Darken").GetComponent<RectTransform>().localPosition = new Vector2(__instance.m_infoPanel.Find("Darken").localPosition.x, __instance.m_infoPanel.Find("Darken").localPosition.y - 0.25f);
-            __instance.m_infoPanel.Find("Darken").GetComponent<RectTransform>().localScale = new Vector3(MinimalUIPlugin.InfoPanelScale.Value, 1, 1);
+        __instance.m_infoPanel.Find("Darken").GetComponent<RectTransform>().localPosition = new Vector2(__instance.m_infoPanel.Find("Darken").localPosition.x, __instance.m_infoPanel.Find("Darken").localPosition.y - 0.25f);
+        __instance.m_infoPanel.Find("Darken").GetComponent<RectTransform>().localScale = new Vector3(MinimalUIPlugin.InfoPanelScale.Value, 1, 1);
 
-            MinimalUIPlugin.InfoPanelImage = __instance.m_infoPanel.Find("Bkg").gameObject.GetComponent<Image>();
-            MinimalUIPlugin.CraftingPanelImage = __instance.m_crafting.transform.Find("Bkg").gameObject.GetComponent<Image>();
+        MinimalUIPlugin.InfoPanelImage = __instance.m_infoPanel.Find("Bkg").gameObject.GetComponent<Image>();
+        MinimalUIPlugin.CraftingPanelImage = __instance.m_crafting.transform.Find("Bkg").gameObject.GetComponent<Image>();
 
-            if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled)
-            {
-                MinimalUIPlugin.InfoPanelImage.sprite = MinimalUIPlugin.JCspriteInfoPanel;
-                MinimalUIPlugin.CraftingPanelImage.sprite = MinimalUIPlugin.JCspriteCraftingPanel;
-            }
+        if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled)
+        {
+            MinimalUIPlugin.InfoPanelImage.sprite = MinimalUIPlugin.JCspriteInfoPanel;
+            MinimalUIPlugin.CraftingPanelImage.sprite = MinimalUIPlugin.JCspriteCraftingPanel;
+        }
 
-            if (MinimalUIPlugin.CustomUI.Value.IsOn())
-            {
-                MinimalUIPlugin.InfoPanelImage.sprite = MinimalUIPlugin.SpriteInfoPanel;
-                MinimalUIPlugin.CraftingPanelImage.sprite = MinimalUIPlugin.SpriteCraftingPanel;
-            }
+        if (MinimalUIPlugin.CustomUI.Value.IsOn())
+        {
+            MinimalUIPlugin.InfoPanelImage.sprite = MinimalUIPlugin.SpriteInfoPanel;
+            MinimalUIPlugin.CraftingPanelImage.sprite = MinimalUIPlugin.SpriteCraftingPanel;
         }
 
 

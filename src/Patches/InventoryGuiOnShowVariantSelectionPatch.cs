@@ -17,14 +17,12 @@ internal static class InventoryGuiOnShowVariantSelectionPatch
         Image VariantFrameImage = MainTransform.Find("VariantFrame").Find("border (1)").gameObject.GetComponent<Image>();
         VariantFrameImage.color = MinimalUIPlugin.AlphaElement.Value;
         
-        // Unlike the other panels, this frame gets SpriteVariantDialog whenever the JC branch is
-        // skipped, even with CustomUI off.
         if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled && MinimalUIPlugin.CustomUI.Value.IsOff())
         {
             VariantFrameImage.sprite = MinimalUIPlugin.JCspriteVariantDialog;
             return;
         }
-        VariantFrameImage.sprite = MinimalUIPlugin.SpriteVariantDialog;
+        if (MinimalUIPlugin.CustomUI.Value.IsOn()) VariantFrameImage.sprite = MinimalUIPlugin.SpriteVariantDialog;
 
     }
 }

@@ -11,9 +11,8 @@ internal static class InventoryGui_Update_Patch
 {
     private static void Postfix(InventoryGui __instance)
     {
-        // This runs every frame until found. Once EaqBkg is set the method returns here, so the
-        // hotbar lookup only gets the frames up to the one that finds EaqBkg.
-        if (EaqBkg != null) return;
+        // This runs every frame until both are found.
+        if (EaqBkg != null && RandysEaqHotbarBkg != null) return;
         
         if (__instance.m_player.Find("EquipmentBkg")) EaqBkg = __instance.m_player.Find("EquipmentBkg").gameObject.GetComponent<Image>();
             
