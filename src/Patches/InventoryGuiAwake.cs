@@ -341,7 +341,8 @@ internal static class InventoryGuiShowPatch
                         t.gameObject.gameObject.GetComponent<Image>().sprite = SpritePlayerInvPanel;
                     }
 
-                    TransformBackgroundsPlayerInv.Add(t.gameObject.gameObject.GetComponent<Image>());
+                    if (!TransformBackgroundsPlayerInv.Contains(t.gameObject.gameObject.GetComponent<Image>()))
+                        TransformBackgroundsPlayerInv.Add(t.gameObject.gameObject.GetComponent<Image>());
                 }
             }
 
@@ -425,13 +426,12 @@ internal static class InventoryGuiOnShowVariantSelectionPatch
         var image = parent.Find("VariantFrame").Find("border (1)").gameObject.GetComponent<Image>();
         image.color = AlphaElement.Value;
 
-        // The Jcui sprite is used only when CustomUI is off. Every other combination falls back to
-        // SpriteVariantDialog, even when both toggles are off.
+        // The Jcui sprite is used only when CustomUI is off.
         if (Jcui.Value == Toggle.On && JcInstalled && CustomUI.Value == Toggle.Off)
         {
             image.sprite = JCspriteVariantDialog;
         }
-        else
+        else if (CustomUI.Value == Toggle.On)
         {
             image.sprite = SpriteVariantDialog;
         }

@@ -34,9 +34,8 @@ internal static class InventoryGuiShowPatch
         
         if (container == null) return;
         
-        // This runs on every Show with a container, so its Images are appended to
-        // TransformBackgroundsPlayerInv again each time. Matches without an Image stop the
-        // postfix.
+        // This runs on every Show with a container; its Images are added to
+        // TransformBackgroundsPlayerInv once. Matches without an Image stop the postfix.
         Transform[] components = container.GetComponentsInChildren<Transform>();
         foreach (var comp in  components)
         {
@@ -49,7 +48,8 @@ internal static class InventoryGuiShowPatch
                 if (MinimalUIPlugin.CustomUI.Value.IsOn())
                     comp.gameObject.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.SpritePlayerInvPanel;
 
-                MinimalUIPlugin.TransformBackgroundsPlayerInv.Add(comp.gameObject.gameObject.GetComponent<Image>());
+                if (!MinimalUIPlugin.TransformBackgroundsPlayerInv.Contains(comp.gameObject.gameObject.GetComponent<Image>()))
+                    MinimalUIPlugin.TransformBackgroundsPlayerInv.Add(comp.gameObject.gameObject.GetComponent<Image>());
             }
 
             if (comp.name.ToLower().Contains("blur"))
