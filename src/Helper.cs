@@ -2,7 +2,6 @@ using MinimalUI.UI;
 using MinimalUI.UI.Bars;
 using MinimalUI.UI.MonoScripts;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace MinimalUI

@@ -1,5 +1,4 @@
 using System;
-using MinimalUI.UI.Bars;
 using UnityEngine;
 using UnityEngine.UI;
 

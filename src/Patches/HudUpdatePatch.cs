@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BepInEx.Bootstrap;
 using HarmonyLib;
-using MinimalUI.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

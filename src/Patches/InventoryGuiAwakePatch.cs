@@ -1,4 +1,3 @@
-using System.Linq;
 using BepInEx.Bootstrap;
 using HarmonyLib;
 using MinimalUI.Extensions;

@@ -1,6 +1,5 @@
 using HarmonyLib;
 using MinimalUI.Extensions;
-using UnityEngine;
 using UnityEngine.UI;
 
 namespace MinimalUI.Patches;

@@ -2,7 +2,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using HarmonyLib;
-using MinimalUI.UI;
 
 namespace MinimalUI.Patches;
 

@@ -1,6 +1,4 @@
 using HarmonyLib;
-using MinimalUI.Extensions;
-using UnityEngine;
 using UnityEngine.UI;
 using static MinimalUI.MinimalUIPlugin;
 

@@ -1,7 +1,4 @@
 using System;
-using System.Linq;
-using System.Reflection.Emit;
-using BepInEx;
 using HarmonyLib;
 using MinimalUI.Extensions;
 

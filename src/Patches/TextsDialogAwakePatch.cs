@@ -1,9 +1,7 @@
-using System;
 using HarmonyLib;
 using MinimalUI.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
-using static MinimalUI.MinimalUIPlugin;
 
 namespace MinimalUI.Patches;
 

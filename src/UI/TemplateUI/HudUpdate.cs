@@ -1,6 +1,4 @@
 using HarmonyLib;
-using MinimalUI.UI.TemplateUI;
-using UnityEngine.EventSystems;
 
 namespace MinimalUI.UI.TemplateUI
 {
