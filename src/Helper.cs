@@ -106,10 +106,10 @@ namespace MinimalUI
         /// </summary>
         public static void SpriteFix(RectTransform root)
         {
-            ((Component)root.Find("fast").Find("bar")).GetComponent<Image>().sprite = MinimalUIPlugin.CustomBarBackground;
-            ((Component)root.Find("slow").Find("bar")).GetComponent<Image>().sprite = MinimalUIPlugin.CustomBarBackground;
-            ((Component)root.Find("fast").Find("bar")).GetComponent<Image>().type = Image.Type.Simple;
-            ((Component)root.Find("slow").Find("bar")).GetComponent<Image>().type = Image.Type.Simple;
+            root.Find("fast").Find("bar").GetComponent<Image>().sprite = MinimalUIPlugin.CustomBarBackground;
+            root.Find("slow").Find("bar").GetComponent<Image>().sprite = MinimalUIPlugin.CustomBarBackground;
+            root.Find("fast").Find("bar").GetComponent<Image>().type = Image.Type.Simple;
+            root.Find("slow").Find("bar").GetComponent<Image>().type = Image.Type.Simple;
         }
     }
 
@@ -241,7 +241,7 @@ namespace MinimalUI
         {
             // StartingCooldown is set only when the call started a cooldown. The value is read
             // from the local player, not from __instance.
-            if ((double)__instance.m_guardianPowerCooldown <= 0.0f)
+            if (__instance.m_guardianPowerCooldown <= 0f)
                 return;
             MinimalUIPlugin.StartingCooldown = Player.m_localPlayer.m_guardianPowerCooldown;
         }

@@ -84,7 +84,7 @@ public class MUIMap : MonoBehaviour
             // afternoonStartSec is always morningStartSec plus half the day length.
             double afternoonStartSec = EnvMan.instance.GetMorningStartSec(day) + EnvMan.instance.m_dayLengthSec * 0.5;
             double halfDayLengthSec = EnvMan.instance.m_dayLengthSec * 0.5;
-            if ((UnityEngine.Object)internalDaytimeIndicatorIcons != (UnityEngine.Object)null)
+            if (internalDaytimeIndicatorIcons != null)
             {
                 // Resetting first makes each frame's offset absolute, so the offset never
                 // accumulates across frames.
@@ -122,7 +122,7 @@ public class MUIMap : MonoBehaviour
     /// </summary>
     public void ZoomIn()
     {
-        Vector3 localScale = internalsmallmap.gameObject.transform.localScale;
+        Vector3 localScale = internalsmallmap.transform.localScale;
         internalsmallmap.transform.localScale = new Vector3(localScale.x + 0.1f, localScale.y + 0.1f, localScale.z + 0.1f);
     }
 
@@ -132,7 +132,7 @@ public class MUIMap : MonoBehaviour
     /// </summary>
     public void ZoomOut()
     {
-        Vector3 localScale = internalsmallmap.gameObject.transform.localScale;
+        Vector3 localScale = internalsmallmap.transform.localScale;
         internalsmallmap.transform.localScale = new Vector3(localScale.x - 0.1f, localScale.y - 0.1f, localScale.z - 0.1f);
     }
 
@@ -143,25 +143,25 @@ public class MUIMap : MonoBehaviour
     /// </summary>
     public static void CreateMinimalMap(object sender, EventArgs e, Minimap minimap = null)
     {
-        Minimap targetMinimap = minimap == null ? (Minimap.instance == null ? null : Minimap.instance) : minimap;
-        if ((UnityEngine.Object)targetMinimap != (UnityEngine.Object)null)
+        Minimap targetMinimap = minimap == null ? Minimap.instance : minimap;
+        if (targetMinimap != null)
         {
             // Unity's equality treats a destroyed object as null, so after ResetAndDestroyMap a
             // later call builds a fresh map. Destroy is deferred to the end of the frame, so a
             // second call in the same frame still sees the old map and takes the reset path.
-            if ((UnityEngine.Object)MUIMap.newMapObject == (UnityEngine.Object)null)
+            if (MUIMap.newMapObject == null)
             {
-                MUIMap.newMapObject = UnityEngine.Object.Instantiate<GameObject>(MUIMap.newMap, ((Component)targetMinimap).transform, false);
-                ((UnityEngine.Object)MUIMap.newMapObject).name = "MUIMap";
+                MUIMap.newMapObject = UnityEngine.Object.Instantiate(MUIMap.newMap, targetMinimap.transform, false);
+                MUIMap.newMapObject.name = "MUIMap";
                 MinimalUI.MinimalUIPlugin.ApplyDragWindowCntrl(MUIMap.newMapObject);
-                ((Component)((Component)targetMinimap).transform.Find("small")).gameObject.SetActive(false);
+                targetMinimap.transform.Find("small").gameObject.SetActive(false);
                 targetMinimap.m_smallRoot = MUIMap.internalMapRoot;
                 // For any language other than English, the new label borrows the built-in label's
                 // font, gets a thicker outline and is raised by 20 units.
                 if (Localization.instance.GetSelectedLanguage() != "English")
                 {
                     MUIMap.internalbiometext.font = targetMinimap.m_biomeNameSmall.font;
-                    ((Component)MUIMap.internalbiometext).gameObject.AddComponent<Animator>().runtimeAnimatorController = UnityEngine.Object.Instantiate<RuntimeAnimatorController>(((Component)targetMinimap.m_biomeNameSmall).GetComponent<Animator>().runtimeAnimatorController);
+                    MUIMap.internalbiometext.gameObject.AddComponent<Animator>().runtimeAnimatorController = UnityEngine.Object.Instantiate(targetMinimap.m_biomeNameSmall.GetComponent<Animator>().runtimeAnimatorController);
                     MUIMap.internalbiometext.outlineWidth = 0.15f;
                     // The animator controller is cloned from the built-in label before this field
                     // is overwritten, and the label gets its own copy.
@@ -170,24 +170,24 @@ public class MUIMap : MonoBehaviour
                 }
                 else
                 {
-                    ((Component)MUIMap.internalbiometext).gameObject.AddComponent<Animator>().runtimeAnimatorController = UnityEngine.Object.Instantiate<RuntimeAnimatorController>(((Component)targetMinimap.m_biomeNameSmall).GetComponent<Animator>().runtimeAnimatorController);
+                    MUIMap.internalbiometext.gameObject.AddComponent<Animator>().runtimeAnimatorController = UnityEngine.Object.Instantiate(targetMinimap.m_biomeNameSmall.GetComponent<Animator>().runtimeAnimatorController);
                     targetMinimap.m_biomeNameSmall = MUIMap.internalbiometext;
                 }
-                ((Component)MUIMap.internalsmallmarker).GetComponent<Image>().sprite = ((Component)targetMinimap.m_smallMarker).GetComponent<Image>().sprite;
+                MUIMap.internalsmallmarker.GetComponent<Image>().sprite = targetMinimap.m_smallMarker.GetComponent<Image>().sprite;
                 // The sprite is copied before this reassignment, because afterwards m_smallMarker
                 // no longer points at the built-in marker.
                 targetMinimap.m_smallMarker = MUIMap.internalsmallmarker;
-                ((Graphic)MUIMap.internalsmallmap).material = UnityEngine.Object.Instantiate<Material>(((Graphic)targetMinimap.m_mapImageSmall).material);
-                ((MaskableGraphic)MUIMap.internalsmallmap).maskable = true;
+                MUIMap.internalsmallmap.material = UnityEngine.Object.Instantiate(targetMinimap.m_mapImageSmall.material);
+                MUIMap.internalsmallmap.maskable = true;
                 // The material was copied from the built-in image before this reassignment.
                 // Because it is a copy, the stencil change below does not touch the built-in map's
                 // material.
                 targetMinimap.m_mapImageSmall = MUIMap.internalsmallmap;
                 targetMinimap.m_smallShipMarker = MUIMap.internalsmallship;
                 targetMinimap.m_pinRootSmall = MUIMap.internalpinroot;
-                ((Graphic)MUIMap.internalsmallmap).material.SetInt("_StencilComp", 6);
-                ((Component)MUIMap.internalsmallmap).gameObject.GetComponent<MaskableGraphic>().maskable = false;
-                MinimalUI.UI.UIUtil.SaveWindowPositions(MUIMap.newMapObject.gameObject, true);
+                MUIMap.internalsmallmap.material.SetInt("_StencilComp", 6);
+                MUIMap.internalsmallmap.gameObject.GetComponent<MaskableGraphic>().maskable = false;
+                MinimalUI.UI.UIUtil.SaveWindowPositions(MUIMap.newMapObject, true);
             }
             else
                 MUIMap.ResetAndDestroyMap(targetMinimap, true);
@@ -216,8 +216,8 @@ public class MUIMap : MonoBehaviour
     /// </summary>
     private static void ResetAndDestroyMap(Minimap minimap, bool destroy = false)
     {
-        Minimap targetMinimap = minimap == null ? (Minimap.instance == null ? null : Minimap.instance) : minimap;
-        if ((UnityEngine.Object)MUIMap.newMapObject == (UnityEngine.Object)null || (UnityEngine.Object)targetMinimap == (UnityEngine.Object)null)
+        Minimap targetMinimap = minimap == null ? Minimap.instance : minimap;
+        if (MUIMap.newMapObject == null || targetMinimap == null)
             return;
         targetMinimap.m_smallRoot = MUIMap.defaultSmallRoot;
         targetMinimap.m_biomeNameSmall = MUIMap.defaultBiomeNameSmall;
@@ -226,12 +226,12 @@ public class MUIMap : MonoBehaviour
         targetMinimap.m_smallShipMarker = MUIMap.defaultSmallShipMarker;
         targetMinimap.m_pinRootSmall = MUIMap.defaultPinRootSmall;
         targetMinimap.m_windMarker = MUIMap.defaultWindMarker;
-        ((Component)((Component)targetMinimap).transform.Find("small")).gameObject.SetActive(true);
+        targetMinimap.transform.Find("small").gameObject.SetActive(true);
         if (!destroy)
             return;
         // The material and animator controller clones are assets, so they go with the map.
-        UnityEngine.Object.Destroy(((Graphic)MUIMap.internalsmallmap).material);
-        UnityEngine.Object.Destroy(((Component)MUIMap.internalbiometext).GetComponent<Animator>().runtimeAnimatorController);
-        UnityEngine.Object.Destroy((UnityEngine.Object)MUIMap.newMapObject);
+        UnityEngine.Object.Destroy(MUIMap.internalsmallmap.material);
+        UnityEngine.Object.Destroy(MUIMap.internalbiometext.GetComponent<Animator>().runtimeAnimatorController);
+        UnityEngine.Object.Destroy(MUIMap.newMapObject);
     }
 }

@@ -397,11 +397,9 @@ public class MinimalUIPlugin : BaseUnityPlugin
 
     private void Start()
     {
-        BepInEx.PluginInfo checkbt;
-        Chainloader.PluginInfos.TryGetValue("Menthus.bepinex.plugins.BetterTrader", out checkbt);
+        Chainloader.PluginInfos.TryGetValue("Menthus.bepinex.plugins.BetterTrader", out BepInEx.PluginInfo checkbt);
 
-        BepInEx.PluginInfo checkel;
-        Chainloader.PluginInfos.TryGetValue("randyknapp.mods.epicloot", out checkel);
+        Chainloader.PluginInfos.TryGetValue("randyknapp.mods.epicloot", out BepInEx.PluginInfo checkel);
 
         if (checkbt != null && checkbt.Instance != null)
         {

@@ -21,10 +21,10 @@ internal static class FejdStartupSetupGuiPatch
         MinimalUIPlugin.CustomizationPanelBkgImage = __instance.gameObject.transform.Find("CharacterSelection/NewCharacterPanel/CusomizationPanel/bkg").gameObject.GetComponent<Image>();
         MinimalUIPlugin.PleaseWaitPanelBkgImage = __instance.m_pleaseWait.gameObject.transform.Find("panel/bkg").gameObject.GetComponent<Image>();
         MinimalUIPlugin.ManageSavesMenuBkgImage = __instance.m_manageSavesMenu.transform.Find("Panel/bkg").gameObject.GetComponent<Image>();
-        MinimalUIPlugin.StartGamePanelBkgImage = __instance.gameObject.transform.Find("StartGame/Panel/bkg").gameObject.gameObject.GetComponent<Image>();
+        MinimalUIPlugin.StartGamePanelBkgImage = __instance.gameObject.transform.Find("StartGame/Panel/bkg").gameObject.GetComponent<Image>();
         MinimalUIPlugin.WorldModifiersBkgImage = __instance.gameObject.transform.Find("StartGame/StartGui_ServerOptions/panel/bkg").gameObject.GetComponent<Image>();
-        MinimalUIPlugin.RemoveWorldDialogImage = __instance.gameObject.transform.Find("StartGame/RemoveWorldDialog/Dialog/bkg").gameObject.gameObject.GetComponent<Image>();
-        MinimalUIPlugin.NewWorldDialogImage = __instance.gameObject.transform.Find("StartGame/newWorld/panel/bkg").gameObject.gameObject.GetComponent<Image>();
+        MinimalUIPlugin.RemoveWorldDialogImage = __instance.gameObject.transform.Find("StartGame/RemoveWorldDialog/Dialog/bkg").gameObject.GetComponent<Image>();
+        MinimalUIPlugin.NewWorldDialogImage = __instance.gameObject.transform.Find("StartGame/newWorld/panel/bkg").gameObject.GetComponent<Image>();
 
         // Color is applied before any sprite so the transparency holds whichever skin ends up on
         // the image.
@@ -35,7 +35,6 @@ internal static class FejdStartupSetupGuiPatch
         MinimalUIPlugin.PleaseWaitPanelBkgImage.color = MinimalUIPlugin.AlphaElement.Value;
         MinimalUIPlugin.ManageSavesMenuBkgImage.color = MinimalUIPlugin.AlphaElement.Value;
         MinimalUIPlugin.StartGamePanelBkgImage.color = MinimalUIPlugin.AlphaElement.Value;
-        MinimalUIPlugin.WorldModifiersBkgImage.color = MinimalUIPlugin.AlphaElement.Value;
         MinimalUIPlugin.WorldModifiersBkgImage.color = MinimalUIPlugin.AlphaElement.Value;
         MinimalUIPlugin.RemoveWorldDialogImage.color = MinimalUIPlugin.AlphaElement.Value;
         MinimalUIPlugin.NewWorldDialogImage.color = MinimalUIPlugin.AlphaElement.Value;

@@ -54,7 +54,6 @@ static class HudUpdatePatch
 		{
 			MinimalUIPlugin.HudrootTransform.Find("healthpanel").Find("Health").Find("QuickSlotsHotkeyBar").SetParent(MinimalUIPlugin.HudrootTransform);
 			RectTransform quickSlots = MinimalUIPlugin.HudrootTransform.Find("QuickSlotsHotkeyBar").GetComponent<RectTransform>();
-			quickSlots.anchoredPosition += Rect.zero.position;
 			quickSlots.localEulerAngles = new Vector3(0f, 0f, 0f);
 		}
 		

@@ -23,29 +23,29 @@ internal static class InventoryGuiAwakePatch
                 // backgrounds keep their own color and sprite.
                 if (!__2.name.ToLower().Contains("res_"))
                 {
-                    __2.gameObject.gameObject.GetComponent<Image>().color = AlphaElement.Value;
+                    __2.gameObject.GetComponent<Image>().color = AlphaElement.Value;
 
                     if (Jcui.Value == Toggle.On && JcInstalled)
                     {
-                        __2.gameObject.gameObject.GetComponent<Image>().sprite = JCspritePlayerInvPanel;
+                        __2.gameObject.GetComponent<Image>().sprite = JCspritePlayerInvPanel;
                     }
 
                     // This check comes after the Jcui check, so when both toggles are on, the
                     // custom sprite is the one that stays.
                     if (CustomUI.Value == Toggle.On)
                     {
-                        __2.gameObject.gameObject.GetComponent<Image>().sprite = SpritePlayerInvPanel;
+                        __2.gameObject.GetComponent<Image>().sprite = SpritePlayerInvPanel;
                     }
 
                     // Every matched Image is recorded here so its tint or sprite can be applied
                     // again later. Duplicates are added as they come.
-                    TransformBackgroundsPlayerInv.Add(__2.gameObject.gameObject.GetComponent<Image>());
+                    TransformBackgroundsPlayerInv.Add(__2.gameObject.GetComponent<Image>());
                 }
             }
 
             if (__2.name.ToLower().Contains("blur"))
             {
-                __2.gameObject.gameObject.SetActive(true);
+                __2.gameObject.SetActive(true);
             }
 
             // GetComponentsInChildren includes the transform itself and every descendant. A nested
@@ -58,25 +58,25 @@ internal static class InventoryGuiAwakePatch
                 {
                     if (!__1.name.ToLower().Contains("res_"))
                     {
-                        __1.gameObject.gameObject.GetComponent<Image>().color = AlphaElement.Value;
+                        __1.gameObject.GetComponent<Image>().color = AlphaElement.Value;
 
                         if (Jcui.Value == Toggle.On && JcInstalled)
                         {
-                            __1.gameObject.gameObject.GetComponent<Image>().sprite = JCspritePlayerInvPanel;
+                            __1.gameObject.GetComponent<Image>().sprite = JCspritePlayerInvPanel;
                         }
 
                         if (CustomUI.Value == Toggle.On)
                         {
-                            __1.gameObject.gameObject.GetComponent<Image>().sprite = SpritePlayerInvPanel;
+                            __1.gameObject.GetComponent<Image>().sprite = SpritePlayerInvPanel;
                         }
 
-                        TransformBackgroundsPlayerInv.Add(__1.gameObject.gameObject.GetComponent<Image>());
+                        TransformBackgroundsPlayerInv.Add(__1.gameObject.GetComponent<Image>());
                     }
                 }
 
                 if (__1.name.ToLower().Contains("blur"))
                 {
-                    __1.gameObject.gameObject.SetActive(true);
+                    __1.gameObject.SetActive(true);
                 }
             }
         }
@@ -135,7 +135,7 @@ internal static class InventoryGuiAwakePatch
             GameObject weightBkgObj = InventoryGui.instance.gameObject.transform.Find("root/Container/Weight/bkg").gameObject;
             ContainerWeightBkgImage = weightBkgObj.GetComponent<Image>();
             // Both fields point to the same Image on weightBkgObj.
-            ContainerWeightBkgImage2 = weightBkgObj.gameObject.GetComponent<Image>();
+            ContainerWeightBkgImage2 = weightBkgObj.GetComponent<Image>();
             ContainerWeightBkgImage2.color = AlphaElement.Value;
 
             if (Jcui.Value == Toggle.On && JcInstalled)
@@ -150,11 +150,11 @@ internal static class InventoryGuiAwakePatch
                 ContainerWeightBkgImage2.sprite = SpritePlayerInvPanel;
             }
             
-            InventoryGui.instance.gameObject.transform.Find("root/Trophies/blur").gameObject.gameObject
+            InventoryGui.instance.gameObject.transform.Find("root/Trophies/blur").gameObject
                 .SetActive(true);
 
             TrophiesBkgImage = InventoryGui.instance.gameObject.transform
-                .Find("root/Trophies/TrophiesFrame/border (1)").gameObject.gameObject.GetComponent<Image>();
+                .Find("root/Trophies/TrophiesFrame/border (1)").gameObject.GetComponent<Image>();
             TrophiesBkgImage.color = AlphaElement.Value;
 
             if (Jcui.Value == Toggle.On && JcInstalled)
@@ -168,15 +168,15 @@ internal static class InventoryGuiAwakePatch
             }
 
             InventoryGui.instance.gameObject.transform.Find("root/SplitDialog/blur")
-                .gameObject.gameObject.SetActive(true);
+                .gameObject.SetActive(true);
             InventoryGui.instance.gameObject.transform.Find("root/Skills/blur")
-                .gameObject.gameObject.SetActive(true);
+                .gameObject.SetActive(true);
 
             var gameBlur = InventoryGui.instance.gameObject.transform.Find("root/Texts/blur").gameObject;
             GameBlur = gameBlur;
             // The Texts blur starts fully opaque black instead of taking AlphaElement.
             gameBlur.GetComponent<Image>().color = new Color(0f, 0f, 0f, 1f);
-            gameBlur.gameObject.SetActive(true);
+            gameBlur.SetActive(true);
 
             var myComponent = __instance.m_player.Find("Bkg");
             var rectTransform = myComponent.GetComponent<RectTransform>();
@@ -212,31 +212,31 @@ internal static class SkillsDialogAwakePatch
         {
             if (t.name.ToLower().Contains("Bkg".ToLower()) || t.name.ToLower().Contains("border (1)"))
             {
-                t.gameObject.gameObject.GetComponent<Image>().color = AlphaElement.Value;
+                t.gameObject.GetComponent<Image>().color = AlphaElement.Value;
 
                 if (Jcui.Value == Toggle.On && JcInstalled)
                 {
-                    t.gameObject.gameObject.GetComponent<Image>().sprite = JCspriteSkillsDialog;
+                    t.gameObject.GetComponent<Image>().sprite = JCspriteSkillsDialog;
                 }
 
                 if (CustomUI.Value == Toggle.On)
                 {
-                    t.gameObject.gameObject.GetComponent<Image>().sprite = SpriteSkillsDialog;
+                    t.gameObject.GetComponent<Image>().sprite = SpriteSkillsDialog;
                 }
 
-                TransformBackgroundsSpriteSkillsDialog.Add(t.gameObject.gameObject.GetComponent<Image>());
+                TransformBackgroundsSpriteSkillsDialog.Add(t.gameObject.GetComponent<Image>());
             }
 
             if (t.name.ToLower().Contains("blur"))
             {
-                t.gameObject.gameObject.SetActive(true);
+                t.gameObject.SetActive(true);
             }
 
             // Only the direct children of SkillsFrame's "bkg" child get the split-dialog sprites.
             // Find is passed the lowercase name "bkg".
             if (t.name.Contains("SkillsFrame"))
             {
-                foreach (Transform child in t.gameObject.gameObject.transform.Find("Bkg".ToLower()))
+                foreach (Transform child in t.gameObject.transform.Find("Bkg".ToLower()))
                 {
                     child.gameObject.GetComponent<Image>().color = AlphaElement.Value;
 
@@ -329,26 +329,26 @@ internal static class InventoryGuiShowPatch
             {
                 if (!t.name.ToLower().Contains("res_"))
                 {
-                    t.gameObject.gameObject.GetComponent<Image>().color = AlphaElement.Value;
+                    t.gameObject.GetComponent<Image>().color = AlphaElement.Value;
 
                     if (Jcui.Value == Toggle.On && JcInstalled)
                     {
-                        t.gameObject.gameObject.GetComponent<Image>().sprite = JCspritePlayerInvPanel;
+                        t.gameObject.GetComponent<Image>().sprite = JCspritePlayerInvPanel;
                     }
 
                     if (CustomUI.Value == Toggle.On)
                     {
-                        t.gameObject.gameObject.GetComponent<Image>().sprite = SpritePlayerInvPanel;
+                        t.gameObject.GetComponent<Image>().sprite = SpritePlayerInvPanel;
                     }
 
-                    if (!TransformBackgroundsPlayerInv.Contains(t.gameObject.gameObject.GetComponent<Image>()))
-                        TransformBackgroundsPlayerInv.Add(t.gameObject.gameObject.GetComponent<Image>());
+                    if (!TransformBackgroundsPlayerInv.Contains(t.gameObject.GetComponent<Image>()))
+                        TransformBackgroundsPlayerInv.Add(t.gameObject.GetComponent<Image>());
                 }
             }
 
             if (t.name.ToLower().Contains("blur"))
             {
-                t.gameObject.gameObject.SetActive(true);
+                t.gameObject.SetActive(true);
             }
         }
     }
@@ -367,25 +367,25 @@ internal static class TextsDialogAwakePatch
         {
             if (t.name.ToLower().Contains("Bkg".ToLower()) || t.name.ToLower().Contains("border (1)"))
             {
-                t.gameObject.gameObject.GetComponent<Image>().color = AlphaElement.Value;
+                t.gameObject.GetComponent<Image>().color = AlphaElement.Value;
 
                 if (Jcui.Value == Toggle.On && JcInstalled)
                 {
-                    t.gameObject.gameObject.GetComponent<Image>().sprite = JCspriteCompendiumPanel;
+                    t.gameObject.GetComponent<Image>().sprite = JCspriteCompendiumPanel;
                 }
 
                 if (CustomUI.Value == Toggle.On)
                 {
-                    t.gameObject.gameObject.GetComponent<Image>().sprite = SpriteCompendiumPanel;
+                    t.gameObject.GetComponent<Image>().sprite = SpriteCompendiumPanel;
                 }
 
-                TransformBackgroundsCompendium.Add(t.gameObject.gameObject.GetComponent<Image>());
+                TransformBackgroundsCompendium.Add(t.gameObject.GetComponent<Image>());
             }
 
             // Blur layers here are tinted with AlphaElement instead of being activated.
             if (t.name.ToLower().Contains("blur"))
             {
-                t.gameObject.gameObject.GetComponent<Image>().color = AlphaElement.Value;
+                t.gameObject.GetComponent<Image>().color = AlphaElement.Value;
             }
         }
     }

@@ -28,17 +28,17 @@ internal static class InventoryGuiAwakePatch
                 if (comp.NameContains("res_")) continue;
                 // Every name match must carry an Image, or the whole postfix stops. The JC sprite
                 // is set first, so CustomUI wins when both are on.
-                comp.gameObject.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
-                if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled) comp.gameObject.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.JCspritePlayerInvPanel;
+                comp.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
+                if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled) comp.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.JCspritePlayerInvPanel;
                 if (MinimalUIPlugin.CustomUI.Value.IsOn())
-                    comp.gameObject.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.SpritePlayerInvPanel;
+                    comp.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.SpritePlayerInvPanel;
 
                 // Descendants are visited by the outer loop and again by every ancestor's subtree
                 // scan. The list can therefore hold the same Image several times.
-                MinimalUIPlugin.TransformBackgroundsPlayerInv.Add(comp.gameObject.gameObject.GetComponent<Image>());
+                MinimalUIPlugin.TransformBackgroundsPlayerInv.Add(comp.gameObject.GetComponent<Image>());
             }
            
-            if (comp.NameContains("blur")) comp.gameObject.gameObject.SetActive(true);
+            if (comp.NameContains("blur")) comp.gameObject.SetActive(true);
 
             // GetComponentsInChildren includes comp itself plus all descendants, so the work grows
             // with hierarchy depth.
@@ -48,15 +48,15 @@ internal static class InventoryGuiAwakePatch
                 if (item.NameContains("Bkg".ToLower()) || item.NameContains("border (1)") || item.NameContains("repairsimple"))
                 {
                     if (item.NameContains("res_")) continue;
-                    item.gameObject.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
-                    if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled) item.gameObject.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.JCspritePlayerInvPanel;
+                    item.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
+                    if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled) item.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.JCspritePlayerInvPanel;
                     if (MinimalUIPlugin.CustomUI.Value.IsOn())
-                        item.gameObject.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.SpritePlayerInvPanel;
+                        item.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.SpritePlayerInvPanel;
 
-                    MinimalUIPlugin.TransformBackgroundsPlayerInv.Add(item.gameObject.gameObject.GetComponent<Image>());
+                    MinimalUIPlugin.TransformBackgroundsPlayerInv.Add(item.gameObject.GetComponent<Image>());
                 }
 
-                if (item.NameContains("blur")) item.gameObject.gameObject.SetActive(true);
+                if (item.NameContains("blur")) item.gameObject.SetActive(true);
                 
                 // Only when that plugin is loaded, transforms named exactly "bg" (any case) are
                 // styled. They are not added to TransformBackgroundsPlayerInv.
@@ -116,7 +116,7 @@ internal static class InventoryGuiAwakePatch
         // steps are skipped.
         try
         {
-            MinimalUIPlugin.ContainerBkgImage = InventoryGui.instance.gameObject.transform.Find("root/Container/Bkg").gameObject.gameObject.GetComponent<Image>();
+            MinimalUIPlugin.ContainerBkgImage = InventoryGui.instance.gameObject.transform.Find("root/Container/Bkg").gameObject.GetComponent<Image>();
             MinimalUIPlugin.ContainerBkgImage.color = MinimalUIPlugin.AlphaElement.Value;
             if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled) MinimalUIPlugin.ContainerBkgImage.sprite = MinimalUIPlugin.JCspriteContainer;
             if (MinimalUIPlugin.CustomUI.Value.IsOn())
@@ -124,8 +124,8 @@ internal static class InventoryGuiAwakePatch
             
             GameObject containerWeightBkg = InventoryGui.instance.gameObject.transform.Find("root/Container/Weight/bkg").gameObject;
             MinimalUIPlugin.ContainerWeightBkgImage = containerWeightBkg.GetComponent<Image>();
-            // containerWeightBkg.gameObject is the same object, so both fields refer to one Image.
-            MinimalUIPlugin.ContainerWeightBkgImage2 = containerWeightBkg.gameObject.GetComponent<Image>();
+            // Both fields refer to this one Image.
+            MinimalUIPlugin.ContainerWeightBkgImage2 = containerWeightBkg.GetComponent<Image>();
             MinimalUIPlugin.ContainerWeightBkgImage2.color = MinimalUIPlugin.AlphaElement.Value;
             if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled)
             {
@@ -139,8 +139,8 @@ internal static class InventoryGuiAwakePatch
                 MinimalUIPlugin.ContainerWeightBkgImage2.sprite = MinimalUIPlugin.SpritePlayerInvPanel;
             }
             
-            InventoryGui.instance.gameObject.transform.Find("root/Trophies/blur").gameObject.gameObject.SetActive(true);
-            MinimalUIPlugin.TrophiesBkgImage = InventoryGui.instance.gameObject.transform.Find("root/Trophies/TrophiesFrame/border (1)").gameObject.gameObject.GetComponent<Image>();
+            InventoryGui.instance.gameObject.transform.Find("root/Trophies/blur").gameObject.SetActive(true);
+            MinimalUIPlugin.TrophiesBkgImage = InventoryGui.instance.gameObject.transform.Find("root/Trophies/TrophiesFrame/border (1)").gameObject.GetComponent<Image>();
             MinimalUIPlugin.TrophiesBkgImage.color = MinimalUIPlugin.AlphaElement.Value;
             if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled)
             {
@@ -152,16 +152,16 @@ internal static class InventoryGuiAwakePatch
                 MinimalUIPlugin.TrophiesBkgImage.sprite = MinimalUIPlugin.SpriteTrophysPanel;
             }
 
-            InventoryGui.instance.gameObject.transform.Find("root/SplitDialog/blur").gameObject.gameObject.SetActive(true);
+            InventoryGui.instance.gameObject.transform.Find("root/SplitDialog/blur").gameObject.SetActive(true);
 
-            InventoryGui.instance.gameObject.transform.Find("root/Skills/blur").gameObject.gameObject.SetActive(true);
+            InventoryGui.instance.gameObject.transform.Find("root/Skills/blur").gameObject.SetActive(true);
 
             GameObject gameBlur = InventoryGui.instance.gameObject.transform.Find("root/Texts/blur").gameObject;
             MinimalUIPlugin.GameBlur = gameBlur;
             // The Texts blur is forced to opaque black instead of AlphaElement. GameBlur keeps the
             // reference.
             gameBlur.GetComponent<Image>().color = new Color(0, 0, 0, 1);
-            gameBlur.gameObject.SetActive(true);
+            gameBlur.SetActive(true);
 
 
             // Background and grid shift left by the same 10 units, so the grid stays aligned
@@ -197,16 +197,16 @@ internal static class SkillsDialogAwakePatch
             // Unlike the inventory pass, there is no "res_" exclusion here.
             if (comp.NameContains("Bkg".ToLower()) || comp.NameContains("border (1)"))
             {
-                comp.gameObject.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
-                if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled) comp.gameObject.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.JCspriteSkillsDialog;
+                comp.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
+                if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled) comp.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.JCspriteSkillsDialog;
                 if (MinimalUIPlugin.CustomUI.Value.IsOn())
-                    comp.gameObject.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.SpriteSkillsDialog;
-                MinimalUIPlugin.TransformBackgroundsSpriteSkillsDialog.Add(comp.gameObject.gameObject.GetComponent<Image>());
+                    comp.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.SpriteSkillsDialog;
+                MinimalUIPlugin.TransformBackgroundsSpriteSkillsDialog.Add(comp.gameObject.GetComponent<Image>());
             }
 
             if (comp.name.ToLower().Contains("blur"))
             {
-                comp.gameObject.gameObject.SetActive(true);
+                comp.gameObject.SetActive(true);
             }
 
             if (comp.NameContains("SkillsFrame"))
@@ -214,7 +214,7 @@ internal static class SkillsDialogAwakePatch
                 // Iterating a Transform yields its direct children. A SkillsFrame without a "bkg"
                 // child stops this postfix. These children get the split-dialog sprites and list,
                 // not the skills ones.
-                foreach (Transform trackComp in comp.gameObject.gameObject.transform.Find("Bkg".ToLower()))
+                foreach (Transform trackComp in comp.gameObject.transform.Find("Bkg".ToLower()))
                 {
                     trackComp.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
                     if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled) trackComp.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.JCspriteSplitDialog;

@@ -11,8 +11,7 @@ internal static class InventoryGuiOnShowVariantSelectionPatch
     private static void Postfix(InventoryGui __instance)
     {
         Transform MainTransform = __instance.m_variantDialog.gameObject.transform;
-        var comp = MainTransform.Find("blur");
-        comp.gameObject.SetActive(true);
+        MainTransform.Find("blur").gameObject.SetActive(true);
 
         Image VariantFrameImage = MainTransform.Find("VariantFrame").Find("border (1)").gameObject.GetComponent<Image>();
         VariantFrameImage.color = MinimalUIPlugin.AlphaElement.Value;

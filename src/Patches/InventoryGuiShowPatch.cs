@@ -42,18 +42,18 @@ internal static class InventoryGuiShowPatch
             {
                 // Names containing "res_" keep their look and are neither styled nor listed.
                 if (comp.name.ToLower().Contains("res_")) continue;
-                comp.gameObject.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
-                if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled) comp.gameObject.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.JCspritePlayerInvPanel;
+                comp.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
+                if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled) comp.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.JCspritePlayerInvPanel;
                 if (MinimalUIPlugin.CustomUI.Value.IsOn())
-                    comp.gameObject.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.SpritePlayerInvPanel;
+                    comp.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.SpritePlayerInvPanel;
 
-                if (!MinimalUIPlugin.TransformBackgroundsPlayerInv.Contains(comp.gameObject.gameObject.GetComponent<Image>()))
-                    MinimalUIPlugin.TransformBackgroundsPlayerInv.Add(comp.gameObject.gameObject.GetComponent<Image>());
+                if (!MinimalUIPlugin.TransformBackgroundsPlayerInv.Contains(comp.gameObject.GetComponent<Image>()))
+                    MinimalUIPlugin.TransformBackgroundsPlayerInv.Add(comp.gameObject.GetComponent<Image>());
             }
 
             if (comp.name.ToLower().Contains("blur"))
             {
-                comp.gameObject.gameObject.SetActive(true);
+                comp.gameObject.SetActive(true);
             }
         }
     }

@@ -19,11 +19,8 @@ namespace MinimalUI.Patches
         static void Postfix(StoreGui __instance)
         {
             Transform rootPanel = __instance.m_rootPanel.transform;
-            Image background = null;
-            Image sellpanel = null;
-            // Both images start as null and are only filled in inside Compatibility; the locals
-            // here stay null afterwards.
-            Compatibility(rootPanel, background, sellpanel, __instance.m_trader.m_name);
+            // Both images are filled in inside Compatibility.
+            Compatibility(rootPanel, null, null, __instance.m_trader.m_name);
         }
 
         static void Compatibility(Transform rootPanel, Image background, Image sellpanel, string traderName)
@@ -67,7 +64,7 @@ namespace MinimalUI.Patches
 
 
             // Every trader other than the one handled above always reaches this point.
-            background.color = MinimalUIPlugin.AlphaElement.Value; ;
+            background.color = MinimalUIPlugin.AlphaElement.Value;
 
             if (sellpanel != null)
             {
@@ -207,11 +204,11 @@ namespace MinimalUI.Patches
             MinimalUIPlugin.CustomizationPanelBkgImage = __instance.gameObject.transform.Find("CharacterSelection/NewCharacterPanel/CusomizationPanel/bkg").GetComponent<Image>();
             MinimalUIPlugin.PleaseWaitPanelBkgImage = __instance.m_pleaseWait.gameObject.transform.Find("panel/bkg").GetComponent<Image>();
             MinimalUIPlugin.ManageSavesMenuBkgImage = __instance.m_manageSavesMenu.gameObject.transform.Find("Panel/bkg").GetComponent<Image>();
-            MinimalUIPlugin.StartGamePanelBkgImage = __instance.gameObject.transform.Find("StartGame/Panel/bkg").gameObject.gameObject.GetComponent<Image>();
+            MinimalUIPlugin.StartGamePanelBkgImage = __instance.gameObject.transform.Find("StartGame/Panel/bkg").gameObject.GetComponent<Image>();
             MinimalUIPlugin.WorldModifiersBkgImage = __instance.gameObject.transform.Find("StartGame/StartGui_ServerOptions/panel/bkg").gameObject.GetComponent<Image>();
 
-            MinimalUIPlugin.RemoveWorldDialogImage = __instance.gameObject.transform.Find("StartGame/RemoveWorldDialog/Dialog/bkg").gameObject.gameObject.GetComponent<Image>();
-            MinimalUIPlugin.NewWorldDialogImage = __instance.gameObject.transform.Find("StartGame/newWorld/panel/bkg").gameObject.gameObject.GetComponent<Image>();
+            MinimalUIPlugin.RemoveWorldDialogImage = __instance.gameObject.transform.Find("StartGame/RemoveWorldDialog/Dialog/bkg").gameObject.GetComponent<Image>();
+            MinimalUIPlugin.NewWorldDialogImage = __instance.gameObject.transform.Find("StartGame/newWorld/panel/bkg").gameObject.GetComponent<Image>();
 
             MinimalUIPlugin.BottomWindowBkgImage.color = MinimalUIPlugin.AlphaElement.Value;
             MinimalUIPlugin.RemoveCharacterDialogImage.color = MinimalUIPlugin.AlphaElement.Value;
@@ -220,7 +217,6 @@ namespace MinimalUI.Patches
             MinimalUIPlugin.PleaseWaitPanelBkgImage.color = MinimalUIPlugin.AlphaElement.Value;
             MinimalUIPlugin.ManageSavesMenuBkgImage.color = MinimalUIPlugin.AlphaElement.Value;
             MinimalUIPlugin.StartGamePanelBkgImage.color = MinimalUIPlugin.AlphaElement.Value;
-            MinimalUIPlugin.WorldModifiersBkgImage.color = MinimalUIPlugin.AlphaElement.Value;
             MinimalUIPlugin.WorldModifiersBkgImage.color = MinimalUIPlugin.AlphaElement.Value;
             MinimalUIPlugin.RemoveWorldDialogImage.color = MinimalUIPlugin.AlphaElement.Value;
             MinimalUIPlugin.NewWorldDialogImage.color = MinimalUIPlugin.AlphaElement.Value;
@@ -286,23 +282,23 @@ namespace MinimalUI.Patches
                 // throw.
                 if (t.name.ToLower().Contains("panel") || t.name.ToLower().Contains("border (1)") || t.name.ToLower().Contains("repairsimple"))
                 {
-                    t.gameObject.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
+                    t.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
                     if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled)
                     {
-                        t.gameObject.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.JCspriteSkillsDialog;
+                        t.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.JCspriteSkillsDialog;
                     }
                     if (MinimalUIPlugin.CustomUI.Value.IsOn())
                     {
-                        t.gameObject.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.SpriteSkillsDialog;
+                        t.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.SpriteSkillsDialog;
                     }
                     // Every matched image is added to the shared list each time Settings wakes.
-                    MinimalUIPlugin.TransformBackgroundsSpriteSkillsDialog.Add(t.gameObject.gameObject.GetComponent<Image>());
+                    MinimalUIPlugin.TransformBackgroundsSpriteSkillsDialog.Add(t.gameObject.GetComponent<Image>());
                 }
                 // Children with "blur" in the name are switched on regardless of their prefab
                 // state.
                 if (t.name.ToLower().Contains("blur"))
                 {
-                    t.gameObject.gameObject.SetActive(true);
+                    t.gameObject.SetActive(true);
                 }
             }
             // The pause menu is hidden only in game with a local player, and only while it is

@@ -36,17 +36,17 @@ internal static class SettingsAwakePatch
             {
                 // Every matched name must carry an Image, or GetComponent returns null and setting
                 // color throws.
-                v.gameObject.gameObject.GetComponent<UnityEngine.UI.Image>().color = MinimalUIPlugin.AlphaElement.Value;
+                v.gameObject.GetComponent<UnityEngine.UI.Image>().color = MinimalUIPlugin.AlphaElement.Value;
                 if (MinimalUIPlugin.Jcui.Value == MinimalUIPlugin.YandereMode.Enable && MinimalUIPlugin.JcInstalled)
-                    v.gameObject.gameObject.GetComponent<UnityEngine.UI.Image>().sprite = MinimalUIPlugin.JCspriteSkillsDialog;
+                    v.gameObject.GetComponent<UnityEngine.UI.Image>().sprite = MinimalUIPlugin.JCspriteSkillsDialog;
                 if (MinimalUIPlugin.CustomUI.Value == MinimalUIPlugin.YandereMode.Enable)
-                    v.gameObject.gameObject.GetComponent<UnityEngine.UI.Image>().sprite = MinimalUIPlugin.SpriteSkillsDialog;
+                    v.gameObject.GetComponent<UnityEngine.UI.Image>().sprite = MinimalUIPlugin.SpriteSkillsDialog;
                 // Kept so the backgrounds can be reskinned later without searching again.
-                MinimalUIPlugin.TransformBackgroundsSpriteSkillsDialog.Add(v.gameObject.gameObject.GetComponent<UnityEngine.UI.Image>());
+                MinimalUIPlugin.TransformBackgroundsSpriteSkillsDialog.Add(v.gameObject.GetComponent<UnityEngine.UI.Image>());
             }
             if (v.name.ToLower().Contains("blur"))
             {
-                v.gameObject.gameObject.SetActive(true);
+                v.gameObject.SetActive(true);
             }
         }
         // Maintain the pause menu's visibility if the Settings menu is opened in the pause menu.

@@ -19,19 +19,19 @@ internal static class TextsDialogAwakePatch
         {
             if (comp.name.ToLower().Contains("Bkg".ToLower()) || comp.name.ToLower().Contains("border (1)"))
             {
-                comp.gameObject.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
-                if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled) comp.gameObject.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.JCspriteCompendiumPanel;
+                comp.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
+                if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled) comp.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.JCspriteCompendiumPanel;
                 if (MinimalUIPlugin.CustomUI.Value.IsOn())
-                    comp.gameObject.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.SpriteCompendiumPanel;
+                    comp.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.SpriteCompendiumPanel;
 
-                MinimalUIPlugin.TransformBackgroundsCompendium.Add(comp.gameObject.gameObject.GetComponent<Image>());
+                MinimalUIPlugin.TransformBackgroundsCompendium.Add(comp.gameObject.GetComponent<Image>());
             }
 
             // Here blur is tinted with AlphaElement rather than activated. Every blur transform
             // must carry an Image.
             if (comp.name.ToLower().Contains("blur"))
             {
-                comp.gameObject.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
+                comp.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
             }
         }
     }

@@ -15,7 +15,7 @@ namespace MinimalUI.UI
         {
             try
             {
-                CustomBars.FoodPanel = UnityEngine.Object.Instantiate(Hud.instance.m_healthPanel, Hud.instance.transform.Find(("hudroot")));
+                CustomBars.FoodPanel = UnityEngine.Object.Instantiate(Hud.instance.m_healthPanel, Hud.instance.transform.Find("hudroot"));
                 CustomBars.FoodPanel.gameObject.name = "MUI_FoodBar";
                 CustomBars.FoodPanel.gameObject.SetActive(true);
 
