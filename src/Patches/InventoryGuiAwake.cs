@@ -16,7 +16,7 @@ internal static class InventoryGuiAwakePatch
     {
         foreach (Transform __2 in __instance.GetComponentsInChildren<Transform>())
         {
-            if (__2.name.ToLower().Contains("Bkg".ToLower()) || __2.name.ToLower().Contains("border (1)") ||
+            if (__2.name.ToLower().Contains(BkgText) || __2.name.ToLower().Contains(BorderText) ||
                 __2.name.ToLower().Contains("repairsimple"))
             {
                 // Names containing "res_" are skipped even when they also contain "bkg", so those
@@ -53,7 +53,7 @@ internal static class InventoryGuiAwakePatch
             // the outer loop, plus once more on its own turn.
             foreach (Transform __1 in __2.GetComponentsInChildren<Transform>())
             {
-                if (__1.name.ToLower().Contains("Bkg".ToLower()) || __1.name.ToLower().Contains("border (1)") ||
+                if (__1.name.ToLower().Contains(BkgText) || __1.name.ToLower().Contains(BorderText) ||
                     __1.name.ToLower().Contains("repairsimple"))
                 {
                     if (!__1.name.ToLower().Contains("res_"))
@@ -210,7 +210,7 @@ internal static class SkillsDialogAwakePatch
     {
         foreach (Transform t in __instance.GetComponentsInChildren<Transform>())
         {
-            if (t.name.ToLower().Contains("Bkg".ToLower()) || t.name.ToLower().Contains("border (1)"))
+            if (t.name.ToLower().Contains(BkgText) || t.name.ToLower().Contains(BorderText))
             {
                 t.gameObject.GetComponent<Image>().color = AlphaElement.Value;
 
@@ -236,7 +236,7 @@ internal static class SkillsDialogAwakePatch
             // Find is passed the lowercase name "bkg".
             if (t.name.Contains("SkillsFrame"))
             {
-                foreach (Transform child in t.gameObject.transform.Find("Bkg".ToLower()))
+                foreach (Transform child in t.gameObject.transform.Find(BkgText))
                 {
                     child.gameObject.GetComponent<Image>().color = AlphaElement.Value;
 
@@ -324,7 +324,7 @@ internal static class InventoryGuiShowPatch
 
         foreach (Transform t in container.GetComponentsInChildren<Transform>())
         {
-            if (t.name.ToLower().Contains("Bkg".ToLower()) || t.name.ToLower().Contains("border (1)") ||
+            if (t.name.ToLower().Contains(BkgText) || t.name.ToLower().Contains(BorderText) ||
                 t.name.ToLower().Contains("repairsimple"))
             {
                 if (!t.name.ToLower().Contains("res_"))
@@ -365,7 +365,7 @@ internal static class TextsDialogAwakePatch
     {
         foreach (Transform t in __instance.GetComponentsInChildren<Transform>())
         {
-            if (t.name.ToLower().Contains("Bkg".ToLower()) || t.name.ToLower().Contains("border (1)"))
+            if (t.name.ToLower().Contains(BkgText) || t.name.ToLower().Contains(BorderText))
             {
                 t.gameObject.GetComponent<Image>().color = AlphaElement.Value;
 

@@ -21,7 +21,7 @@ internal static class InventoryGuiAwakePatch
         Transform[] components = __instance.GetComponentsInChildren<Transform>();
         foreach (var comp in  components)
         {
-            if (comp.NameContains("Bkg".ToLower()) || comp.NameContains("border (1)") || comp.NameContains("repairsimple"))
+            if (comp.NameContains(MinimalUIPlugin.BkgText) || comp.NameContains(MinimalUIPlugin.BorderText) || comp.NameContains("repairsimple"))
             {
                 // This continue belongs to the outer loop. A "res_" match skips everything below
                 // for that transform, including its blur and subtree scans.
@@ -45,7 +45,7 @@ internal static class InventoryGuiAwakePatch
             Transform[] comp2 = comp.GetComponentsInChildren<Transform>();
             foreach (var item in comp2)
             {
-                if (item.NameContains("Bkg".ToLower()) || item.NameContains("border (1)") || item.NameContains("repairsimple"))
+                if (item.NameContains(MinimalUIPlugin.BkgText) || item.NameContains(MinimalUIPlugin.BorderText) || item.NameContains("repairsimple"))
                 {
                     if (item.NameContains("res_")) continue;
                     item.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
@@ -195,7 +195,7 @@ internal static class SkillsDialogAwakePatch
         foreach (var comp in components)
         {
             // Unlike the inventory pass, there is no "res_" exclusion here.
-            if (comp.NameContains("Bkg".ToLower()) || comp.NameContains("border (1)"))
+            if (comp.NameContains(MinimalUIPlugin.BkgText) || comp.NameContains(MinimalUIPlugin.BorderText))
             {
                 comp.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
                 if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled) comp.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.JCspriteSkillsDialog;
@@ -214,7 +214,7 @@ internal static class SkillsDialogAwakePatch
                 // Iterating a Transform yields its direct children. A SkillsFrame without a "bkg"
                 // child stops this postfix. These children get the split-dialog sprites and list,
                 // not the skills ones.
-                foreach (Transform trackComp in comp.gameObject.transform.Find("Bkg".ToLower()))
+                foreach (Transform trackComp in comp.gameObject.transform.Find(MinimalUIPlugin.BkgText))
                 {
                     trackComp.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
                     if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled) trackComp.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.JCspriteSplitDialog;

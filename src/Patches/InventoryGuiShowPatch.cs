@@ -38,7 +38,7 @@ internal static class InventoryGuiShowPatch
         Transform[] components = container.GetComponentsInChildren<Transform>();
         foreach (var comp in  components)
         {
-            if (comp.name.ToLower().Contains("Bkg".ToLower()) || comp.name.ToLower().Contains("border (1)") || comp.name.ToLower().Contains("repairsimple"))
+            if (comp.name.ToLower().Contains(MinimalUIPlugin.BkgText) || comp.name.ToLower().Contains(MinimalUIPlugin.BorderText) || comp.name.ToLower().Contains("repairsimple"))
             {
                 // Names containing "res_" keep their look and are neither styled nor listed.
                 if (comp.name.ToLower().Contains("res_")) continue;

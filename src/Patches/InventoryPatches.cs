@@ -43,7 +43,7 @@ static class InventoryGridUpdateGuiPatch
 					element.m_quality.rectTransform.sizeDelta = new Vector2(60f, 20f);
 					
 					// Values above 99998 show the word MODDED instead of the number.
-					if (qualityLvl > 99998)
+					if (qualityLvl > MinimalUIPlugin.QualMax)
 					{
 						text = $"<color=#{ColorUtility.ToHtmlStringRGBA(MinimalUIPlugin.QualColor.Value)}><size={MinimalUIPlugin.QualTextSize.Value}>MODDED</size> </color>★";
 					}
@@ -61,7 +61,7 @@ static class InventoryGridUpdateGuiPatch
 				text = $"<color=#{ColorUtility.ToHtmlStringRGBA(MinimalUIPlugin.QualColor.Value)}><size={MinimalUIPlugin.QualTextXSize.Value}>x</size><size={MinimalUIPlugin.QualTextSize.Value}>{qualityLvl}</size></color>";
 				element.m_quality.alignment = TextAlignmentOptions.BottomRight;
 				element.m_quality.rectTransform.sizeDelta = new Vector2(60f, 20f);
-				if (qualityLvl > 99998)
+				if (qualityLvl > MinimalUIPlugin.QualMax)
 				{
 					text = $"<color=#{ColorUtility.ToHtmlStringRGBA(MinimalUIPlugin.QualColor.Value)}><size={MinimalUIPlugin.QualTextSize.Value}>MODDED</size></color>";
 				}
@@ -105,6 +105,6 @@ static class ItemDropGetHoverTextPatch
 	private static string QualLevel(int qualityLvl)
 	{
 		if (qualityLvl <= 1) return "";
-		return (qualityLvl <= 99998) ? $"{qualityLvl}x" : "Modded";
+		return (qualityLvl <= MinimalUIPlugin.QualMax) ? $"{qualityLvl}x" : "Modded";
 	}
 }

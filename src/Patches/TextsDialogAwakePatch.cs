@@ -17,7 +17,7 @@ internal static class TextsDialogAwakePatch
         Transform[] components = __instance.GetComponentsInChildren<Transform>();
         foreach (var comp in  components)
         {
-            if (comp.name.ToLower().Contains("Bkg".ToLower()) || comp.name.ToLower().Contains("border (1)"))
+            if (comp.name.ToLower().Contains(MinimalUIPlugin.BkgText) || comp.name.ToLower().Contains(MinimalUIPlugin.BorderText))
             {
                 comp.gameObject.GetComponent<Image>().color = MinimalUIPlugin.AlphaElement.Value;
                 if (MinimalUIPlugin.Jcui.Value.IsOn() && MinimalUIPlugin.JcInstalled) comp.gameObject.GetComponent<Image>().sprite = MinimalUIPlugin.JCspriteCompendiumPanel;

@@ -52,12 +52,12 @@ namespace MinimalUI.UI.Bars
 
                 CustomBars.EitrText.gameObject.SetActive(true);
 
-                CustomBars.EitrSlowColorFlash = CustomBars.EitrBarRoot.transform.Find("Bkg".ToLower()).gameObject.AddComponent<ColoredFlash>();
-                CustomBars.EitrFastColorFlash = CustomBars.EitrBarRoot.transform.Find("Bkg".ToLower()).gameObject.AddComponent<ColoredFlash>();
+                CustomBars.EitrSlowColorFlash = CustomBars.EitrBarRoot.transform.Find(MinimalUIPlugin.BkgText).gameObject.AddComponent<ColoredFlash>();
+                CustomBars.EitrFastColorFlash = CustomBars.EitrBarRoot.transform.Find(MinimalUIPlugin.BkgText).gameObject.AddComponent<ColoredFlash>();
 
                 // Thins the bar to 85% height; the text is not affected.
                 CustomBars.EitrBarRoot.transform.Find("border").GetComponent<RectTransform>().localScale = new Vector3(1f, 0.85f, 1f);
-                CustomBars.EitrBarRoot.transform.Find("Bkg".ToLower()).GetComponent<RectTransform>().localScale = new Vector3(1f, 0.85f, 1f);
+                CustomBars.EitrBarRoot.transform.Find(MinimalUIPlugin.BkgText).GetComponent<RectTransform>().localScale = new Vector3(1f, 0.85f, 1f);
                 CustomBars.EitrBarFast.GetComponent<RectTransform>().localScale = new Vector3(1f, 0.85f, 1f);
                 CustomBars.EitrBarSlow.GetComponent<RectTransform>().localScale = new Vector3(1f, 0.85f, 1f);
 

@@ -44,11 +44,11 @@ namespace MinimalUI.UI.Bars
 
                 CustomBars.HealthText.gameObject.SetActive(true);
 
-                CustomBars.HealthSlowColorFlash = CustomBars.HealthBarRoot.transform.Find("Bkg".ToLower()).gameObject.AddComponent<ColoredFlash>();
-                CustomBars.HealthFastColorFlash = CustomBars.HealthBarRoot.transform.Find("Bkg".ToLower()).gameObject.AddComponent<ColoredFlash>();
+                CustomBars.HealthSlowColorFlash = CustomBars.HealthBarRoot.transform.Find(MinimalUIPlugin.BkgText).gameObject.AddComponent<ColoredFlash>();
+                CustomBars.HealthFastColorFlash = CustomBars.HealthBarRoot.transform.Find(MinimalUIPlugin.BkgText).gameObject.AddComponent<ColoredFlash>();
 
                 CustomBars.HealthBarRoot.transform.Find("border").GetComponent<RectTransform>().localScale = new Vector3(1f, 0.85f, 1f);
-                CustomBars.HealthBarRoot.transform.Find("Bkg".ToLower()).GetComponent<RectTransform>().localScale = new Vector3(1f, 0.85f, 1f);
+                CustomBars.HealthBarRoot.transform.Find(MinimalUIPlugin.BkgText).GetComponent<RectTransform>().localScale = new Vector3(1f, 0.85f, 1f);
                 CustomBars.HealthBarFast.GetComponent<RectTransform>().localScale = new Vector3(1f, 0.85f, 1f);
                 CustomBars.HealthBarSlow.GetComponent<RectTransform>().localScale = new Vector3(1f, 0.85f, 1f);
 

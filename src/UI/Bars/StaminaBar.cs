@@ -44,11 +44,11 @@ namespace MinimalUI.UI.Bars
 
                 CustomBars.StaminaText.gameObject.SetActive(true);
 
-                CustomBars.StaminaSlowColorFlash = CustomBars.StaminaBarRoot.transform.Find("Bkg".ToLower()).gameObject.AddComponent<ColoredFlash>();
-                CustomBars.StaminaFastColorFlash = CustomBars.StaminaBarRoot.transform.Find("Bkg".ToLower()).gameObject.AddComponent<ColoredFlash>();
+                CustomBars.StaminaSlowColorFlash = CustomBars.StaminaBarRoot.transform.Find(MinimalUIPlugin.BkgText).gameObject.AddComponent<ColoredFlash>();
+                CustomBars.StaminaFastColorFlash = CustomBars.StaminaBarRoot.transform.Find(MinimalUIPlugin.BkgText).gameObject.AddComponent<ColoredFlash>();
 
                 CustomBars.StaminaBarRoot.transform.Find("border").GetComponent<RectTransform>().localScale = new Vector3(1f, 0.85f, 1f);
-                CustomBars.StaminaBarRoot.transform.Find("Bkg".ToLower()).GetComponent<RectTransform>().localScale = new Vector3(1f, 0.85f, 1f);
+                CustomBars.StaminaBarRoot.transform.Find(MinimalUIPlugin.BkgText).GetComponent<RectTransform>().localScale = new Vector3(1f, 0.85f, 1f);
                 CustomBars.StaminaBarFast.GetComponent<RectTransform>().localScale = new Vector3(1f, 0.85f, 1f);
                 CustomBars.StaminaBarSlow.GetComponent<RectTransform>().localScale = new Vector3(1f, 0.85f, 1f);
 
