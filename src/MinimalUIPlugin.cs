@@ -397,17 +397,17 @@ public class MinimalUIPlugin : BaseUnityPlugin
 
     private void Start()
     {
-        Chainloader.PluginInfos.TryGetValue("Menthus.bepinex.plugins.BetterTrader", out BepInEx.PluginInfo checkbt);
+        Chainloader.PluginInfos.TryGetValue("Menthus.bepinex.plugins.BetterTrader", out BepInEx.PluginInfo betterTrader);
 
-        Chainloader.PluginInfos.TryGetValue("randyknapp.mods.epicloot", out BepInEx.PluginInfo checkel);
+        Chainloader.PluginInfos.TryGetValue("randyknapp.mods.epicloot", out BepInEx.PluginInfo epicLoot);
 
-        if (checkbt != null && checkbt.Instance != null)
+        if (betterTrader != null && betterTrader.Instance != null)
         {
             MinimalUILogger.LogDebug("BetterTrader detected.");
             BTInstalled = true;
         }
 
-        if (checkel != null && checkel.Instance != null)
+        if (epicLoot != null && epicLoot.Instance != null)
         {
             MinimalUILogger.LogDebug("EpicLoot detected.");
             ELInstalled = true;
@@ -484,8 +484,8 @@ public class MinimalUIPlugin : BaseUnityPlugin
 
     private static void ToggleWeightDisplay(object sender, EventArgs e)
     {
-        if (HudAwakePatch2.WeightSEGO != null)
-            HudAwakePatch2.WeightSEGO.SetActive(WeightDisplay.Value == Toggle.On);
+        if (HudAwakeWeightPatch.WeightSEGO != null)
+            HudAwakeWeightPatch.WeightSEGO.SetActive(WeightDisplay.Value == Toggle.On);
     }
     static void ToggleLitPanelMaterial(object sender, EventArgs e)
     {
@@ -548,11 +548,11 @@ public class MinimalUIPlugin : BaseUnityPlugin
             if (InventoryGui.instance != null)
             {
                 // Only another plug-in's equipment panel has it, as in the custom backgrounds below.
-                Transform get = InventoryGui.instance.m_player.Find("AzuEquipmentBkg");
-                if (get != null)
+                Transform equipmentBkg = InventoryGui.instance.m_player.Find("AzuEquipmentBkg");
+                if (equipmentBkg != null)
                 {
-                    get.GetComponent<Image>().sprite = JCspritePlayerInvPanel;
-                    get.GetComponent<Image>().color = AlphaElement.Value;
+                    equipmentBkg.GetComponent<Image>().sprite = JCspritePlayerInvPanel;
+                    equipmentBkg.GetComponent<Image>().color = AlphaElement.Value;
                 }
                 TextInput.instance.m_panel.GetComponent<Image>().sprite = JCspriteSplitDialog;
                 TextInput.instance.m_panel.GetComponent<Image>().color = AlphaElement.Value;
@@ -723,11 +723,11 @@ public class MinimalUIPlugin : BaseUnityPlugin
 
             if (InventoryGui.instance != null)
             {
-                Transform get = InventoryGui.instance.m_player.Find("AzuEquipmentBkg");
-                if (get != null)
+                Transform equipmentBkg = InventoryGui.instance.m_player.Find("AzuEquipmentBkg");
+                if (equipmentBkg != null)
                 {
-                    get.GetComponent<Image>().sprite = SpritePlayerInvPanel;
-                    get.GetComponent<Image>().color = AlphaElement.Value;
+                    equipmentBkg.GetComponent<Image>().sprite = SpritePlayerInvPanel;
+                    equipmentBkg.GetComponent<Image>().color = AlphaElement.Value;
                 }
             }
 
@@ -982,15 +982,15 @@ public class MinimalUIPlugin : BaseUnityPlugin
         });
         eventTrigger.triggers.Add(begin);
 
-        EventTrigger.Entry end = new()
+        EventTrigger.Entry dragging = new()
         {
             eventID = EventTriggerType.Drag
         };
-        end.callback.AddListener((_) =>
+        dragging.callback.AddListener((_) =>
         {
             drag.Drag();
         });
-        eventTrigger.triggers.Add(end);
+        eventTrigger.triggers.Add(dragging);
     }
 
     static private byte[] ReadEmbeddedFileBytes(string name)

@@ -24,8 +24,8 @@ public static class FejdStartupAwakePatch
     {
         foreach (AssetBundle assetBundle in Resources.FindObjectsOfTypeAll<AssetBundle>())
         {
-            System.Collections.Generic.IEnumerable<Shader> enumerable;
-            System.Collections.Generic.IEnumerable<Material> enumerable2;
+            System.Collections.Generic.IEnumerable<Shader> shaders;
+            System.Collections.Generic.IEnumerable<Material> materials;
             try
             {
                 // Streamed-scene bundles are read asset by asset by path, with nulls dropped.
@@ -33,7 +33,7 @@ public static class FejdStartupAwakePatch
                 // whole bundle.
                 if (assetBundle.isStreamedSceneAssetBundle && assetBundle)
                 {
-                    enumerable = from path in assetBundle.GetAllAssetNames()
+                    shaders = from path in assetBundle.GetAllAssetNames()
                         select assetBundle.LoadAsset<Shader>(path)
                         into shader
                         where shader != null
@@ -41,7 +41,7 @@ public static class FejdStartupAwakePatch
                 }
                 else
                 {
-                    enumerable = assetBundle.LoadAllAssets<Shader>();
+                    shaders = assetBundle.LoadAllAssets<Shader>();
                 }
             }
             catch (Exception)
@@ -54,15 +54,15 @@ public static class FejdStartupAwakePatch
                 if (assetBundle.isStreamedSceneAssetBundle && assetBundle)
                 {
                     // ToList runs the LoadAsset calls here, inside this try.
-                    enumerable2 = (from path in assetBundle.GetAllAssetNames()
+                    materials = (from path in assetBundle.GetAllAssetNames()
                         select assetBundle.LoadAsset<Material>(path)
-                        into shader
-                        where shader != null
-                        select shader).ToList();
+                        into material
+                        where material != null
+                        select material).ToList();
                 }
                 else
                 {
-                    enumerable2 = assetBundle.LoadAllAssets<Material>();
+                    materials = assetBundle.LoadAllAssets<Material>();
                 }
             }
             catch (Exception)
@@ -70,9 +70,9 @@ public static class FejdStartupAwakePatch
                 continue;
             }
 
-            if (enumerable == null) continue;
+            if (shaders == null) continue;
             
-            foreach (Material mat in enumerable2)
+            foreach (Material mat in materials)
             {
                 // Only an exact "litpanel" name matches, and destroyed materials are skipped. If
                 // several bundles hold one, the last match is what originalMaterial keeps.

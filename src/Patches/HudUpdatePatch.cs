@@ -93,33 +93,33 @@ static class HudUpdatePatch
 			Transform hkbQuickSlots = MinimalUIPlugin.HudrootTransform.Find("QuickSlotsHotkeyBar");
 			if (hkbQuickSlots?.GetComponent<RectTransform>() != null)
 			{
-				RectTransform hotkeyBarRect2 = hkbQuickSlots.GetComponent<RectTransform>();
+				RectTransform quickSlotsRectTransform = hkbQuickSlots.GetComponent<RectTransform>();
 				float scale = MinimalUIPlugin.QuickSlotsScale.Value;
 				
-				float gs = gameScale * scale;
+				float pixelScale = gameScale * scale;
 				
-				Vector2 pos = hotkeyBarRect2.anchoredPosition;
+				Vector2 pos = quickSlotsRectTransform.anchoredPosition;
 				float x = pos.x * gameScale;
-				Vector2 rectSize = hotkeyBarRect2.sizeDelta;
+				Vector2 rectSize = quickSlotsRectTransform.sizeDelta;
 				// The bar is treated as anchored to the top of the screen, so y counts down from
 				// Screen.height by its scaled height.
-				float y = pos.y * gameScale + Screen.height - rectSize.y * gs;
-				float w = rectSize.x * gs * 0.375f;
-				float h = rectSize.y * gs;
+				float y = pos.y * gameScale + Screen.height - rectSize.y * pixelScale;
+				float w = rectSize.x * pixelScale * 0.375f;
+				float h = rectSize.y * pixelScale;
 				
 				quickSlotsRect = new Rect(x, y, w, h);
 			}
 
 			RectTransform windowRect = Hud.instance.m_pieceSelectionWindow.GetComponent<RectTransform>();
-			float scale2 = MinimalUIPlugin.BuildMenuScale.Value;
+			float buildMenuScale = MinimalUIPlugin.BuildMenuScale.Value;
 			
-			float x2 = Screen.width / 2;
-			float y2 = Screen.height / 2;
+			float centerX = Screen.width / 2;
+			float centerY = Screen.height / 2;
 			
-			float x1 = x2 + (windowRect.anchoredPosition.x + windowRect.rect.x * scale2) * gameScale;
-			float y1 = y2 + (windowRect.anchoredPosition.y + windowRect.rect.y * scale2) * gameScale;
-			float w2 = windowRect.rect.width * gameScale * scale2;
-			float h2 = windowRect.rect.height * gameScale * scale2;
+			float x1 = centerX + (windowRect.anchoredPosition.x + windowRect.rect.x * buildMenuScale) * gameScale;
+			float y1 = centerY + (windowRect.anchoredPosition.y + windowRect.rect.y * buildMenuScale) * gameScale;
+			float w2 = windowRect.rect.width * gameScale * buildMenuScale;
+			float h2 = windowRect.rect.height * gameScale * buildMenuScale;
 			
 			Rect buildMenuRect = new(x1, y1, w2, h2);
 			

@@ -14,69 +14,69 @@ internal static class InventoryGuiAwakePatch
 {
     private static void Postfix(InventoryGui __instance)
     {
-        foreach (Transform __2 in __instance.GetComponentsInChildren<Transform>())
+        foreach (Transform comp in __instance.GetComponentsInChildren<Transform>())
         {
-            if (__2.name.ToLower().Contains(BkgText) || __2.name.ToLower().Contains(BorderText) ||
-                __2.name.ToLower().Contains("repairsimple"))
+            if (comp.name.ToLower().Contains(BkgText) || comp.name.ToLower().Contains(BorderText) ||
+                comp.name.ToLower().Contains("repairsimple"))
             {
                 // Names containing "res_" are skipped even when they also contain "bkg", so those
                 // backgrounds keep their own color and sprite.
-                if (!__2.name.ToLower().Contains("res_"))
+                if (!comp.name.ToLower().Contains("res_"))
                 {
-                    __2.gameObject.GetComponent<Image>().color = AlphaElement.Value;
+                    comp.gameObject.GetComponent<Image>().color = AlphaElement.Value;
 
                     if (Jcui.Value == Toggle.On && JcInstalled)
                     {
-                        __2.gameObject.GetComponent<Image>().sprite = JCspritePlayerInvPanel;
+                        comp.gameObject.GetComponent<Image>().sprite = JCspritePlayerInvPanel;
                     }
 
                     // This check comes after the Jcui check, so when both toggles are on, the
                     // custom sprite is the one that stays.
                     if (CustomUI.Value == Toggle.On)
                     {
-                        __2.gameObject.GetComponent<Image>().sprite = SpritePlayerInvPanel;
+                        comp.gameObject.GetComponent<Image>().sprite = SpritePlayerInvPanel;
                     }
 
                     // Every matched Image is recorded here so its tint or sprite can be applied
                     // again later. Duplicates are added as they come.
-                    TransformBackgroundsPlayerInv.Add(__2.gameObject.GetComponent<Image>());
+                    TransformBackgroundsPlayerInv.Add(comp.gameObject.GetComponent<Image>());
                 }
             }
 
-            if (__2.name.ToLower().Contains("blur"))
+            if (comp.name.ToLower().Contains("blur"))
             {
-                __2.gameObject.SetActive(true);
+                comp.gameObject.SetActive(true);
             }
 
             // GetComponentsInChildren includes the transform itself and every descendant. A nested
             // element is therefore styled and added to the list once for each ancestor visited by
             // the outer loop, plus once more on its own turn.
-            foreach (Transform __1 in __2.GetComponentsInChildren<Transform>())
+            foreach (Transform item in comp.GetComponentsInChildren<Transform>())
             {
-                if (__1.name.ToLower().Contains(BkgText) || __1.name.ToLower().Contains(BorderText) ||
-                    __1.name.ToLower().Contains("repairsimple"))
+                if (item.name.ToLower().Contains(BkgText) || item.name.ToLower().Contains(BorderText) ||
+                    item.name.ToLower().Contains("repairsimple"))
                 {
-                    if (!__1.name.ToLower().Contains("res_"))
+                    if (!item.name.ToLower().Contains("res_"))
                     {
-                        __1.gameObject.GetComponent<Image>().color = AlphaElement.Value;
+                        item.gameObject.GetComponent<Image>().color = AlphaElement.Value;
 
                         if (Jcui.Value == Toggle.On && JcInstalled)
                         {
-                            __1.gameObject.GetComponent<Image>().sprite = JCspritePlayerInvPanel;
+                            item.gameObject.GetComponent<Image>().sprite = JCspritePlayerInvPanel;
                         }
 
                         if (CustomUI.Value == Toggle.On)
                         {
-                            __1.gameObject.GetComponent<Image>().sprite = SpritePlayerInvPanel;
+                            item.gameObject.GetComponent<Image>().sprite = SpritePlayerInvPanel;
                         }
 
-                        TransformBackgroundsPlayerInv.Add(__1.gameObject.GetComponent<Image>());
+                        TransformBackgroundsPlayerInv.Add(item.gameObject.GetComponent<Image>());
                     }
                 }
 
-                if (__1.name.ToLower().Contains("blur"))
+                if (item.name.ToLower().Contains("blur"))
                 {
-                    __1.gameObject.SetActive(true);
+                    item.gameObject.SetActive(true);
                 }
             }
         }
@@ -359,7 +359,7 @@ internal static class InventoryGuiShowPatch
 /// TransformBackgroundsCompendium again.
 /// </summary>
 [HarmonyPatch(typeof(TextsDialog), nameof(TextsDialog.Setup))]
-internal static class TextsDialogAwakePatch
+internal static class TextsDialogSetupPatch
 {
     private static void Postfix(TextsDialog __instance)
     {

@@ -42,8 +42,8 @@ internal static class InventoryGuiAwakePatch
 
             // GetComponentsInChildren includes comp itself plus all descendants, so the work grows
             // with hierarchy depth.
-            Transform[] comp2 = comp.GetComponentsInChildren<Transform>();
-            foreach (var item in comp2)
+            Transform[] descendants = comp.GetComponentsInChildren<Transform>();
+            foreach (var item in descendants)
             {
                 if (item.NameContains(MinimalUIPlugin.BkgText) || item.NameContains(MinimalUIPlugin.BorderText) || item.NameContains("repairsimple"))
                 {

@@ -82,15 +82,15 @@ static class InventoryGuiUpdatePatch
             MinimalUIPlugin.LastMousePos != mousePosition)
         {
             // Find all GameObjects the mouse is hovering over.
-            var raycaseResults = new System.Collections.Generic.List<RaycastResult>();
+            var raycastResults = new System.Collections.Generic.List<RaycastResult>();
             // Only left-button drags in edit mode with a moved cursor raycast; otherwise the drag
             // target is cleared.
-            EventSystem.current.RaycastAll(pointerEvent, raycaseResults);
+            EventSystem.current.RaycastAll(pointerEvent, raycastResults);
             
             // There should be only one or none event handlers running for
             // inventory UI movement at the same time. If there's more, we
             // only care about the first found.
-            foreach (RaycastResult rcr in raycaseResults.Where(
+            foreach (RaycastResult rcr in raycastResults.Where(
                 rcr => rcr.gameObject.layer == LayerMask.NameToLayer("UI") &&
                        rcr.gameObject.name == "Bkg"))
             {

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 namespace MinimalUI.Patches;
 
 [HarmonyPatch(typeof(Hud), nameof(Hud.Awake))]
-static class HudAwakePatch2
+static class HudAwakeWeightPatch
 {
 	public static GameObject WeightSEGO = null!;
 	public static string localizedWeightText = "";
@@ -42,12 +42,12 @@ static class HudUpdateStatusEffectsPatch
 		CreateWeightSe(MinimalUIPlugin.WeightDisplay.Value == MinimalUIPlugin.Toggle.On);
 		
 		Player player = Player.m_localPlayer;
-		if (HudAwakePatch2.WeightSEGO == null || !player) return;
+		if (HudAwakeWeightPatch.WeightSEGO == null || !player) return;
 		
 		// The weight entry sits one slot past the game's current status effects.
-		int num = Hud.instance.m_statusEffects.Count;
+		int statusEffectCount = Hud.instance.m_statusEffects.Count;
 		
-		TMP_Text tmptxt = HudAwakePatch2.WeightSEGO.transform.Find("TimeText").GetComponent<TMP_Text>();
+		TMP_Text tmptxt = HudAwakeWeightPatch.WeightSEGO.transform.Find("TimeText").GetComponent<TMP_Text>();
 		float cweight = player.GetInventory().GetTotalWeight();
 		float mweight = Player.m_localPlayer.GetMaxCarryWeight();
 		// Example: 150 out of 300 gives 50%, and the colour lies halfway from green to red. Lerp
@@ -58,18 +58,18 @@ static class HudUpdateStatusEffectsPatch
 		{
 			// In the minimized layout the entries are stacked vertically, using the spacing read
 			// from the other plugin's config.
-			HudAwakePatch2.WeightSEGO.GetComponent<RectTransform>().localPosition = new Vector3(0f, -num * (entrySpacingEffects - 1f), 0f);
-			TMP_Text Name = HudAwakePatch2.WeightSEGO.transform.Find("Name").GetComponent<TMP_Text>();
+			HudAwakeWeightPatch.WeightSEGO.GetComponent<RectTransform>().localPosition = new Vector3(0f, -statusEffectCount * (entrySpacingEffects - 1f), 0f);
+			TMP_Text Name = HudAwakeWeightPatch.WeightSEGO.transform.Find("Name").GetComponent<TMP_Text>();
 			string hexColor = Mathf.RoundToInt(lerpedColor.r * 255).ToString("X2")
 			                  + Mathf.RoundToInt(lerpedColor.g * 255).ToString("X2")
 			                  + Mathf.RoundToInt(lerpedColor.b * 255).ToString("X2");
 			
 			
-			Name.text = MinimalUIPlugin.ShowDirectWeight.Value == MinimalUIPlugin.Toggle.On ? $"{HudAwakePatch2.localizedWeightText} <color=#{hexColor}>{cweight:0.#} / {mweight:0.#}</color>" : $"{HudAwakePatch2.localizedWeightText} <color=#{hexColor}>{percentageWeight:0.#} %</color>";
+			Name.text = MinimalUIPlugin.ShowDirectWeight.Value == MinimalUIPlugin.Toggle.On ? $"{HudAwakeWeightPatch.localizedWeightText} <color=#{hexColor}>{cweight:0.#} / {mweight:0.#}</color>" : $"{HudAwakeWeightPatch.localizedWeightText} <color=#{hexColor}>{percentageWeight:0.#} %</color>";
 		}
 		else
 		{
-			HudAwakePatch2.WeightSEGO.GetComponent<RectTransform>().anchoredPosition = new Vector3(-4f - num * Hud.instance.m_statusEffectSpacing, 0f);
+			HudAwakeWeightPatch.WeightSEGO.GetComponent<RectTransform>().anchoredPosition = new Vector3(-4f - statusEffectCount * Hud.instance.m_statusEffectSpacing, 0f);
 			
 			tmptxt.text = MinimalUIPlugin.ShowDirectWeight.Value == MinimalUIPlugin.Toggle.On ? $"{cweight:0.#} / {mweight:0.#}" : $"{percentageWeight:0.#} %";
 			tmptxt.color = lerpedColor;
@@ -96,13 +96,13 @@ static class HudUpdateStatusEffectsPatch
 	/// </summary>
 	public static void CreateWeightSe(bool toggleVisuals)
 	{
-		if (HudAwakePatch2.WeightSEGO == null)
+		if (HudAwakeWeightPatch.WeightSEGO == null)
 		{
-			HudAwakePatch2.WeightSEGO = Object.Instantiate(Hud.instance.m_statusEffectTemplate.gameObject, Hud.instance.m_statusEffectListRoot);
-			HudAwakePatch2.WeightSEGO.name = "WeightSE";
-			HudAwakePatch2.WeightSEGO.GetComponentInChildren<Image>().sprite = MinimalUIPlugin.InventorySprite;
-			HudAwakePatch2.WeightSEGO.transform.Find("Name").GetComponent<TMP_Text>().text = "";
-			HudAwakePatch2.WeightSEGO.transform.Find("TimeText").GetComponent<TMP_Text>().text = "0 %";
+			HudAwakeWeightPatch.WeightSEGO = Object.Instantiate(Hud.instance.m_statusEffectTemplate.gameObject, Hud.instance.m_statusEffectListRoot);
+			HudAwakeWeightPatch.WeightSEGO.name = "WeightSE";
+			HudAwakeWeightPatch.WeightSEGO.GetComponentInChildren<Image>().sprite = MinimalUIPlugin.InventorySprite;
+			HudAwakeWeightPatch.WeightSEGO.transform.Find("Name").GetComponent<TMP_Text>().text = "";
+			HudAwakeWeightPatch.WeightSEGO.transform.Find("TimeText").GetComponent<TMP_Text>().text = "0 %";
 			// The minimized layout is used only when the minimal status effects plugin is loaded
 			// and the visuals are toggled on.
 			if (!Chainloader.PluginInfos.ContainsKey("examplemaker.mods.minimalstatuseffects") || !toggleVisuals)
@@ -137,9 +137,9 @@ static class HudUpdateStatusEffectsPatch
 			}
 			
 			
-			RectTransform Name = HudAwakePatch2.WeightSEGO.transform.Find("Name") as RectTransform;
+			RectTransform Name = HudAwakeWeightPatch.WeightSEGO.transform.Find("Name") as RectTransform;
 			TMP_Text tmp = Name?.GetComponent<TMP_Text>();
-			HudAwakePatch2.WeightSEGO.transform.Find("TimeText").gameObject.SetActive(false);
+			HudAwakeWeightPatch.WeightSEGO.transform.Find("TimeText").gameObject.SetActive(false);
 			
 			if(tmp != null)
 			{
@@ -160,22 +160,22 @@ static class HudUpdateStatusEffectsPatch
 				Name.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, listSizeEntry.Value.x);
 			}
 			
-			RectTransform rectTransform2 = HudAwakePatch2.WeightSEGO.transform.Find("Icon") as RectTransform;
+			RectTransform iconRect = HudAwakeWeightPatch.WeightSEGO.transform.Find("Icon") as RectTransform;
 			
-			if (rectTransform2 == null)
+			if (iconRect == null)
 			{
 				return;
 			}
 			
-			rectTransform2.anchorMin = new Vector2(0.5f, 0.5f);
-			rectTransform2.anchorMax = new Vector2(0.5f, 0.5f);
-			rectTransform2.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, iconSizeEntry.Value);
-			rectTransform2.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, iconSizeEntry.Value);
-			rectTransform2.anchoredPosition = new Vector2(iconSizeEntry.Value, 0f);
+			iconRect.anchorMin = new Vector2(0.5f, 0.5f);
+			iconRect.anchorMax = new Vector2(0.5f, 0.5f);
+			iconRect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, iconSizeEntry.Value);
+			iconRect.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, iconSizeEntry.Value);
+			iconRect.anchoredPosition = new Vector2(iconSizeEntry.Value, 0f);
 		}
 		else
 		{
-			HudAwakePatch2.WeightSEGO.SetActive(toggleVisuals);
+			HudAwakeWeightPatch.WeightSEGO.SetActive(toggleVisuals);
 		}
 	}
 }

@@ -79,13 +79,13 @@ namespace MinimalUI.UI
         {
             List<Player.Food> foods = player.GetFoods();
             float baseFoodHp = player.GetBaseFoodHP();
-            float num = baseFoodHp / 25f * 32f;
+            float baseWidth = baseFoodHp / 25f * 32f;
 
             // The base segment is the starting offset for the first food segment.
             RectTransform baseBar = CustomBars.FoodBarRoot.Find("baseBar").GetComponent<RectTransform>();
-            baseBar.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, num);
+            baseBar.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, baseWidth);
 
-            float num2 = num;
+            float offset = baseWidth;
 
             // Runs over the stock slot count; slots beyond the eaten foods are hidden.
             for (int i = 0; i < Hud.instance.m_foodBars.Length; i++)
@@ -99,25 +99,25 @@ namespace MinimalUI.UI
                     // Matches the cloned segment by the stock bar's name, so both hierarchies must
                     // keep the same child names.
                     Image image = CustomBars.FoodBarRoot.Find(foodBar.name).GetComponent<Image>();
-                    Image image2 = CustomBars.FoodPanel.Find($"food{i}").Find($"foodicon{i}").GetComponent<Image>();
+                    Image iconImage = CustomBars.FoodPanel.Find($"food{i}").Find($"foodicon{i}").GetComponent<Image>();
                     Text text = CustomBars.FoodPanel.Find($"food{i}").Find("time").GetComponent<Text>();
 
                     image.gameObject.SetActive(true);
                     image.color = foodBar.color;
                     image.rectTransform.anchoredPosition = foodBar.rectTransform.anchoredPosition;
                     image.rectTransform.sizeDelta = foodBar.rectTransform.sizeDelta;
-                    float num3 = food.m_health / 25f * 32f;
+                    float width = food.m_health / 25f * 32f;
                     // The position and size copied from the stock bar just above are overridden
                     // here by the running offset and computed width.
-                    image.rectTransform.anchoredPosition = new Vector2(num2, 0f);
+                    image.rectTransform.anchoredPosition = new Vector2(offset, 0f);
                     // Width is rounded up to avoid gaps between segments, while the offset below
                     // advances by the unrounded width.
-                    image.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, Mathf.Ceil(num3));
-                    num2 += num3;
+                    image.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, Mathf.Ceil(width));
+                    offset += width;
 
-                    image2.sprite = foodIcon.sprite;
-                    image2.gameObject.SetActive(true);
-                    image2.color = foodIcon.color;
+                    iconImage.sprite = foodIcon.sprite;
+                    iconImage.gameObject.SetActive(true);
+                    iconImage.color = foodIcon.color;
 
                     text.gameObject.SetActive(true);
                     // At one minute or more the time shows as whole minutes rounded up, e.g. 61 s
@@ -137,18 +137,18 @@ namespace MinimalUI.UI
                 else
                 {
                     Image image = CustomBars.FoodBarRoot.Find(foodBar.name).GetComponent<Image>();
-                    Image image2 = CustomBars.FoodPanel.Find($"food{i}").Find($"foodicon{i}").GetComponent<Image>();
+                    Image iconImage = CustomBars.FoodPanel.Find($"food{i}").Find($"foodicon{i}").GetComponent<Image>();
                     Text text = CustomBars.FoodPanel.Find($"food{i}").Find("time").GetComponent<Text>();
 
                     image.gameObject.SetActive(false);
-                    image2.gameObject.SetActive(false);
+                    iconImage.gameObject.SetActive(false);
                     text.gameObject.SetActive(false);
                 }
             }
 
             // Total strip width uses the same 32-per-25 scale on max health, rounded up.
-            float num4 = Mathf.Ceil(player.GetMaxHealth() / 25f * 32f);
-            CustomBars.FoodBarRoot.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, num4);
+            float totalWidth = Mathf.Ceil(player.GetMaxHealth() / 25f * 32f);
+            CustomBars.FoodBarRoot.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, totalWidth);
         }
     }
 }

@@ -62,9 +62,9 @@ namespace MinimalUI.UI
                 if (CustomBars.GpText != null)
                 {
                     CustomBars.GpText.GetComponent<RectTransform>().localScale = new Vector3(0.9f, 0.9f, 1);
-                    Outline component = CustomBars.GpText.gameObject.AddComponent<Outline>();
-                    component.effectColor = Color.black;
-                    component.effectDistance = new Vector2(0.5f, 0.5f);
+                    Outline outline = CustomBars.GpText.gameObject.AddComponent<Outline>();
+                    outline.effectColor = Color.black;
+                    outline.effectDistance = new Vector2(0.5f, 0.5f);
                     CustomBars.GpText.gameObject.SetActive(true);
                 }
 

@@ -147,7 +147,7 @@ namespace MinimalUI.UI.TemplateUI
 	}
 
 	[HarmonyPatch(typeof(Menu), nameof(Menu.IsVisible))]
-	static class BlockInputs2
+	static class BlockMenuInputs
 	{
 		static void Postfix(ref bool __result)
 		{

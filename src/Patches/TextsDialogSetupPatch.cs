@@ -6,11 +6,11 @@ using UnityEngine.UI;
 namespace MinimalUI.Patches;
 
 /// <summary>
-/// This hooks Setup, not Awake, so it runs on each Setup. Each call appends the matched Images to
-/// TransformBackgroundsCompendium again.
+/// Runs on each Setup, and each call appends the matched Images to TransformBackgroundsCompendium
+/// again.
 /// </summary>
 [HarmonyPatch(typeof(TextsDialog), nameof(TextsDialog.Setup))]
-internal static class TextsDialogAwakePatch
+internal static class TextsDialogSetupPatch
 {
     private static void Postfix(TextsDialog __instance)
     {
