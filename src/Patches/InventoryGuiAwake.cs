@@ -178,19 +178,19 @@ internal static class InventoryGuiAwakePatch
             gameBlur.GetComponent<Image>().color = new Color(0f, 0f, 0f, 1f);
             gameBlur.SetActive(true);
 
-            var myComponent = __instance.m_player.Find("Bkg");
-            var rectTransform = myComponent.GetComponent<RectTransform>();
-            var anchoredPosition = rectTransform.anchoredPosition;
+            var playerBkg = __instance.m_player.Find("Bkg");
+            var playerBkgRect = playerBkg.GetComponent<RectTransform>();
+            var playerBkgPos = playerBkgRect.anchoredPosition;
             // The player background and the grid both move 10 units left, so they stay aligned
             // with each other.
-            anchoredPosition.x -= 10;
-            rectTransform.anchoredPosition = anchoredPosition;
+            playerBkgPos.x -= 10;
+            playerBkgRect.anchoredPosition = playerBkgPos;
 
-            var myComponent2 = __instance.m_player.Find("PlayerGrid");
-            var rectTransform2 = myComponent2.GetComponent<RectTransform>();
-            var anchoredPosition2 = rectTransform2.anchoredPosition;
-            anchoredPosition2.x -= 10;
-            rectTransform2.anchoredPosition = anchoredPosition2;
+            var playerGrid = __instance.m_player.Find("PlayerGrid");
+            var playerGridRect = playerGrid.GetComponent<RectTransform>();
+            var playerGridPos = playerGridRect.anchoredPosition;
+            playerGridPos.x -= 10;
+            playerGridRect.anchoredPosition = playerGridPos;
         }
         catch (Exception e)
         {
